@@ -1,0 +1,6 @@
+namespace Support.Bootstrap
+{
+	internal class BootstrapHelper
+	{
+	}
+}

@@ -1,0 +1,482 @@
+using DeviceProtocol;
+using Commands;
+using Support.Bootstrap;
+using Strings;
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using System.Net.Sockets;
+using System.IO.Ports;
+using TextCodec;
+
+namespace DeviceProtocol
+{
+	internal class SerialConnection
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int GetBaudRate()
+		{
+			return this.Port.BaudRate;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void SetBaudRate(int value)
+		{
+			this.BaudRate = (this.Port.BaudRate = value);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int BytesAvailable()
+		{
+			return this.Port.BytesToRead;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsDsrHolding()
+		{
+			bool result;
+			try
+			{
+				result = this.Port.DsrHolding;
+			}
+			catch
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsPortOpen()
+		{
+			return this.Port != null && this.Port.IsOpen;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void ClearInputBuffer()
+		{
+			if (this.PortName != StringTable.PHa6C4pKWL(33772)) 
+				this.Port.DiscardInBuffer();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public SerialConnection()
+		{
+			this.ChunkSize = 768;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		~SerialConnection()
+		{
+			this.Disconnect();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool Connect(int portNumber, int baudRate)
+		{
+			if (this.PortName != "" && portNumber == 0 && baudRate != 0)
+			{
+				return this.ConnectPort(this.PortName, baudRate);
+			}
+			return this.ConnectPort(StringTable.PHa6C4pKWL(33432) + portNumber, baudRate);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool ConnectPort(string portName, int baudRate)
+		{
+			if (portName == StringTable.PHa6C4pKWL(33792) || portName == StringTable.PHa6C4pKWL(33772))
+			{
+				this.PortName = portName;
+				return this.ConnectTcp(StringTable.PHa6C4pKWL(33806), StringTable.PHa6C4pKWL(33836));
+			}
+			bool result;
+			try
+			{
+				this.Port = new SerialPort(portName, baudRate);
+				this.Port.Open();
+				this.Port.WriteTimeout = 1000;
+				this.Port.ReadTimeout = 1000;
+				this.PortName = portName;
+				this.BaudRate = baudRate;
+				result = true;
+			}
+			catch
+			{
+				this.PortName = "";
+				this.BaudRate = 0;
+				result = false;
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool Reconnect()
+		{
+			if (this.PortName != "" && this.BaudRate != 0)
+			{
+				return this.ConnectPort(this.PortName, this.BaudRate);
+			}
+			return false;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool Disconnect()
+		{
+			if (this.PortName == StringTable.PHa6C4pKWL(33772))
+			{
+				try
+				{
+					this.reader.Close();
+					this.writer.Close();
+					this.networkStream.Dispose();
+					this.tcpClient.Close();
+					return true;
+				}
+				catch
+				{
+					return false;
+				}
+			}
+			bool result;
+			try
+			{
+				if (this.Port != null && this.Port.IsOpen)
+				{
+					this.Port.Close();
+				}
+				result = true;
+			}
+			catch
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool WriteBytes(byte[] data, int offset, int count)
+		{
+			this.Port.Write(data, offset, count);
+			do
+			{
+				Application.DoEvents();
+			}
+			while (this.Port.BytesToWrite != 0);
+			return true;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool WriteAll(byte[] data, bool byteByByte = false)
+		{
+			this.Port.Write(data, 0, data.Length);
+			return true;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool SendData(byte[] data, bool byteByByte = false)
+		{
+			if (this.PortName == StringTable.PHa6C4pKWL(33772))
+			{
+				char[] chars = new char[data.Length];
+				for (int i = 0; i < data.Length; i++)
+				{
+					chars[i] = (char)data[i];
+				}
+				this.writer.Write(chars);
+				this.writer.Flush();
+				return true;
+			}
+			bool result;
+			try
+			{
+				while (this.Port.BytesToWrite != 0)
+				{
+					Application.DoEvents();
+				}
+				if (byteByByte)
+				{
+					for (int i = 0; i < data.Length; i++)
+					{
+						this.Port.Write(data, i, 1);
+					}
+				}
+				else if (data.Length > this.ChunkSize)
+				{
+					int length = data.Length;
+					int chunks = length / this.ChunkSize;
+					int rest = length % this.ChunkSize;
+					for (int i = 0; i < chunks; i++)
+					{
+						this.Port.Write(data, i * this.ChunkSize, this.ChunkSize);
+					}
+					this.Port.Write(data, chunks * this.ChunkSize, rest);
+				}
+				else
+				{
+					this.Port.Write(data, 0, data.Length);
+				}
+				while (this.Port.BytesToWrite != 0)
+				{
+					Application.DoEvents();
+				}
+				result = true;
+			}
+			catch
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int ReadBytes(ref byte[] buffer, int count, int timeout = 500)
+		{
+			this.Port.Read(buffer, 0, count);
+			return count;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int TryReadBytes(ref byte[] buffer, int count, int timeout = 500)
+		{
+			int result;
+			try
+			{
+				if (this.Port.BytesToRead >= count || this.WaitForBytes(count, timeout))
+				{
+					this.Port.Read(buffer, 0, count);
+					result = count;
+				}
+				else
+				{
+					result = 0;
+				}
+			}
+			catch
+			{
+				result = 0;
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public byte[] ReadExact(int count, int timeout = 500)
+		{
+			byte[] buffer = new byte[count];
+			byte[] result;
+			byte[] empty = result = new byte[1];
+			try
+			{
+				if (this.Port.BytesToRead < count && !this.WaitForBytes(count, timeout))
+				{
+					result = empty;
+				}
+				else
+				{
+					this.Port.Read(buffer, 0, count);
+					result = buffer;
+				}
+			}
+			catch
+			{
+				result = empty;
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool WaitForBytes(int count, int timeout)
+		{
+			if (this.PortName == StringTable.PHa6C4pKWL(33772))
+			{
+				DateTime deadline = DateTime.Now.AddMilliseconds((double)timeout);
+				do
+				{
+					if (DateTime.Now > deadline)
+					{
+						return false;
+					}
+					System.Threading.Thread.Sleep(2);
+					Application.DoEvents();
+				}
+				while (this.reader.Peek() == 0);
+				return true;
+			}
+			bool result;
+			try
+			{
+				DateTime deadline = DateTime.Now.AddMilliseconds((double)timeout);
+				do
+				{
+					if (DateTime.Now > deadline)
+					{
+						return false;
+					}
+					System.Threading.Thread.Sleep(2);
+					Application.DoEvents();
+				}
+				while (this.Port.BytesToRead < count);
+				result = true;
+			}
+			catch
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public byte[] ReadAvailable(byte terminator = 0, int maxCount = 999)
+		{
+			if (this.PortName == StringTable.PHa6C4pKWL(33772))
+			{
+				byte[] buffer = new byte[65536];
+				System.Threading.Thread.Sleep(200);
+				int count = 0;
+				int next = 0;
+				while (next != -1)
+				{
+					next = this.reader.Peek();
+					if (next != -1)
+					{
+						buffer[count++] = (byte)this.reader.Read();
+					}
+				}
+				byte[] data = new byte[count];
+				for (int i = 0; i < count; i++)
+				{
+					data[i] = buffer[i];
+				}
+				return data;
+			}
+			int before = 0;
+			int after = 1;
+			byte[] result;
+			try
+			{
+				if (this.Port.BytesToRead < 1)
+				{
+					this.WaitForBytes(1, 500);
+				}
+				for (int i = 0; i < 250; i++)
+				{
+					if (before == after || before >= maxCount)
+					{
+						break;
+					}
+					before = this.Port.BytesToRead;
+					System.Threading.Thread.Sleep(25);
+					after = this.Port.BytesToRead;
+				}
+				int length = (before < maxCount) ? this.Port.BytesToRead : maxCount;
+				byte[] received = new byte[length];
+				this.ReadBytes(ref received, received.Length, 500);
+				result = ((terminator == 0 || length <= 0 || received[length - 1] == terminator) ? received : received.Concat(this.ReadAvailable(terminator, 999)).ToArray<byte>());
+			}
+			catch
+			{
+				result = new byte[1];
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public string SendAndReadString(byte[] command, int replyLength)
+		{
+			string text = "";
+			this.ClearInputBuffer();
+			this.WriteBytes(command, 0, command.Length);
+			byte[] array = new byte[replyLength];
+			if (this.TryReadBytes(ref array, replyLength, 500) == replyLength)
+			{
+				for (int i = 0; i < replyLength; i++)
+				{
+					text += Convert.ToChar(array[i]);
+				}
+			}
+			return text;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool SendAndExpectAcks(byte[] command, byte ack = 170, int ackCount = 1)
+		{
+			byte b = 0;
+			if (ack == 0)
+			{
+				b = byte.MaxValue;
+			}
+			bool result;
+			try
+			{
+				byte[] array = new byte[]
+				{
+					b
+				};
+				this.SendData(command, false);
+				for (int i = 0; i < ackCount; i++)
+				{
+					int num = this.TryReadBytes(ref array, 1, 3000);
+					if (array[0] != ack || num == 0)
+					{
+						return false;
+					}
+					array[0] = b;
+				}
+				result = true;
+			}
+			catch
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool SendAndCheckReply(byte[] command, byte ack = 170)
+		{
+			byte[] reply = new byte[]
+			{
+				0
+			};
+			this.WriteAll(command, false);
+			this.TryReadBytes(ref reply, 1, 500);
+			return reply[0] == ack;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private bool ConnectTcp(string host, string port)
+		{
+			bool result;
+			try
+			{
+				this.tcpClient = new TcpClient(host, ByteHelpers.h9uBo7jUwP(port));
+				this.networkStream = new NetworkStream(this.tcpClient.Client);
+				this.reader = new StreamReader(this.networkStream);
+				this.writer = new StreamWriter(this.networkStream);
+				result = true;
+			}
+			catch
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		public SerialPort Port;
+
+		public string PortName;
+
+		public int BaudRate;
+
+		public int ChunkSize;
+
+		private TcpClient tcpClient;
+
+		private NetworkStream networkStream;
+
+		private StreamReader reader;
+
+		private StreamWriter writer;
+	}
+}

@@ -30,17 +30,17 @@ namespace VFD_Setup
                     + (BitOneCheck.Checked == true ? "1," : "0,") + (BitTwoCheck.Checked == true ? "1" : "0"));
                 sw.WriteLine(PartNumEditedLbl.Text);
                 sw.WriteLine(HardwareNumEditedLbl.Text);
-                sw.WriteLine("OBD2:" + string.Join("|", CaseOneItems) + ":" + string.Join("|", CaseTwoItems) + ":"
+                sw.Write("OBD2:" + string.Join("|", CaseOneItems) + ":" + string.Join("|", CaseTwoItems) + ":"
                     + string.Join("|", getMarket()) + ":" + string.Join("|", getModel()) + ":"
                     + string.Join("|", ECUProduction_List) + ":" + string.Join("|", ECUFormat_List));
-                sw.WriteLine(" Settings: :" + TextCodec.ByteHelpers.JoinValues("|", ValueTableOne) + ":"
+                sw.Write("OBD2:0:" + TextCodec.ByteHelpers.JoinValues("|", ValueTableOne) + ":"
                     + TextCodec.ByteHelpers.JoinValues("|", ValueTableTwo) + ":"
                     + TextCodec.ByteHelpers.JoinValues("|", ValueTableThree) + ":"
                     + TextCodec.ByteHelpers.JoinValues("|", ValueTableFour) + ":"
                     + TextCodec.ByteHelpers.JoinValues("|", ValueTableFive));
                 if (EnableBtn())
                 {
-                    sw.WriteLine(" OBD2 Buttons:" + (EnableCheckTwo.Checked == true ? "1," : "0,")
+                    sw.Write("OBD2: OBD2 Buttons:" + (EnableCheckTwo.Checked == true ? "1," : "0,")
                         + txtDesignSpeed.Text + ":" + (EnableCheckThree.Checked == true ? "1," : "0,")
                         + txtDesignRPM.Text + ":" + (EnableCheckFour.Checked == true ? "1," : "0,")
                         + txtDesignEthanol.Text + ":" + (EnableCheckFive.Checked == true ? "1," : "0,")
@@ -52,11 +52,11 @@ namespace VFD_Setup
                         bEnableCustomPXN[i] = checkbox[i].Checked ? 1 : 0;
                         bEnableCheckPXN[i] = checkbox[i].Enabled ? 1 : 0;
                     }
-                    sw.WriteLine(" Custom PXN:" + TextCodec.ByteHelpers.JoinValues("|", bEnableCheckPXN) + ":" + TextCodec.ByteHelpers.JoinValues("|", bEnableCustomPXN));
+                    sw.Write("OBD2: Custom PXN:" + TextCodec.ByteHelpers.JoinValues("|", bEnableCheckPXN) + ":" + TextCodec.ByteHelpers.JoinValues("|", bEnableCustomPXN));
                 }
                 if (ModeSelectCombo.SelectedItem.ToString() == "TX-T" || ModeSelectCombo.SelectedItem.ToString() == "TX-IV")
                 {
-                    sw.WriteLine(" Buttons:" + (ChannelEnableOne.Checked == true ? "1," : "0,") + (ChannelEnableTwo.Checked == true ? "1," : "0,")
+                    sw.Write("OBD2: TCU Buttons:" + (ChannelEnableOne.Checked == true ? "1," : "0,") + (ChannelEnableTwo.Checked == true ? "1," : "0,")
                     + (ChannelEnableThree.Checked == true ? "1," : "0,") + (ChannelEnableFour.Checked == true ? "1" : "0")
                     + ":" + ChannelValueOne.Text + ":" + ChannelValueTwo.Text + ":" + ChannelValueThree.Text + ":" + ChannelValueFour.Text);
                 }
@@ -116,7 +116,7 @@ namespace VFD_Setup
                         ForceWrite = true;
                         for (int i = 2; i < temp.Length; i++)
                         {
-                            string[] tempstring = temp[i].Replace(" ", "").Split(mi, StringSplitOptions.RemoveEmptyEntries);
+                            string[] tempstring = temp[i].Split(mi, StringSplitOptions.None);
                             switch (tempstring[0])
                             {
                                 case "0":
@@ -187,7 +187,7 @@ namespace VFD_Setup
                     SlotCombo.Items.AddRange(ECUProduction_List);
                     TimeoutCombo.Items.AddRange(ECUFormat_List);
                 }
-                string[] strA = { " " };
+                string[] strA = { "\r\n", "\n" };
                 string[] SetA = str.Split(strA, StringSplitOptions.RemoveEmptyEntries);
                 string[] SetStr = SetA[0].Split(',');
                 ECUselected(Convert.ToInt32(SetStr[0]));

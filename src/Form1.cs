@@ -26,9 +26,9 @@ namespace VFD_Setup {
             try {
                 AllEnabled(false);
                 Application.DoEvents();
-                if (!Yn4cZDWH9Z() && MainTabs.SelectedIndex > 1) MainTabs.SelectedIndex = 0;
+                if (!EnableBtn() && MainTabs.SelectedIndex > 1) MainTabs.SelectedIndex = 0;
                 string vim = ModeSelectCombo.SelectedItem.ToString();
-                if (JFOD57Uce(false) == -1) {
+                if (CheckECUMaskCRCSr(false) == -1) {
                     MessageBox.Show("Connection failed");
                     wr_success = false;
                     return;
@@ -39,12 +39,12 @@ namespace VFD_Setup {
                     return;
                 }
                 string m = ProfileCombo.Text.Substring(0, ProfileCombo.Text.IndexOf(' '));
-                vfd.Connect(ByteHelpers.h9uBo7jUwP(m), ByteHelpers.h9uBo7jUwP(TargetCombo.Text));
+                vfd.Connect(ByteHelpers.ParseNumber(m), ByteHelpers.ParseNumber(TargetCombo.Text));
                 vfd.ClearInputBuffer();
                 vfd.SendData(CommandBytes.InitCmd, false);
-                vfd.SendData(ByteHelpers.adoBtCDO8c("".PadRight(40).Replace(" ", "08")), false);
+                vfd.SendData(ByteHelpers.ToBytes("".PadRight(40).Replace(" ", "08")), false);
                 Thread.Sleep(500);
-                switch (I1ycJ5Y9CU()) {
+                switch (getECU()) {
                     case 0:
                         int[][] cmb_idxs = new int[][] { ValueTableOne, ValueTableTwo, ValueTableThree, ValueTableFour, ValueTableFive };
                         int _start = SkipFirstRow ? 1 : 0;
@@ -58,7 +58,7 @@ namespace VFD_Setup {
                         byte[] cmdwrt_imax_adj = CommandBytes.CutCmd8;
                         cmdwrt_imax_adj[4] = (byte)(TimeoutCombo.SelectedIndex == 0 ? 0 : 1);
                         int min = 0;
-                        min = ByteHelpers.h9uBo7jUwP(TimeoutCombo.SelectedItem.ToString()) * 60;
+                        min = ByteHelpers.ParseNumber(TimeoutCombo.SelectedItem.ToString()) * 60;
 
                         if (min > 0) {
                             cmdwrt_imax_adj[5] = (byte)(min % 256);
@@ -76,10 +76,10 @@ namespace VFD_Setup {
                                 ts = false;
                             }
                         }
-                        s = UseAlternateEncoding ? ByteHelpers.tDZBfxg5Wa(s) : s; //高低byte反向
+                        s = UseAlternateEncoding ? ByteHelpers.HexToText(s) : s; //高低byte反向
                         cmdwrt[5][5] = (byte)(BitOneCheck.Checked ? 1 : 0);
                         vfd.SendData(cmdwrt[5], false);
-                        if (!vfd.SendAndExpectAcks(ByteHelpers.adoBtCDO8c(s + "A1A1"), 170, 2)) throw new Exception();
+                        if (!vfd.SendAndExpectAcks(ByteHelpers.ToBytes(s + "A1A1"), 170, 2)) throw new Exception();
 
                         string s2 = "";
                         ts = true;
@@ -91,43 +91,43 @@ namespace VFD_Setup {
                                 ts = false;
                             }
                         }
-                        s2 = UseAlternateEncoding ? ByteHelpers.tDZBfxg5Wa(s2) : s2; //高低byte反向
+                        s2 = UseAlternateEncoding ? ByteHelpers.HexToText(s2) : s2; //高低byte反向
                         cmdwrt[6][5] = (byte)(BitTwoCheck.Checked ? 1 : 0);
                         vfd.SendData(cmdwrt[6], false);
-                        if (!vfd.SendAndExpectAcks(ByteHelpers.adoBtCDO8c(s2 + "A1A1"), 170, 2)) throw new Exception();
+                        if (!vfd.SendAndExpectAcks(ByteHelpers.ToBytes(s2 + "A1A1"), 170, 2)) throw new Exception();
                         if (OptionsGroup.Visible || ForceWrite) {
-                            CheckBox[] chkbx = new CheckBox[] { FlagBoxOne, FlagBoxTwo, FlagBoxThree, FlagBoxFour, LYZ11VLusf, FlagBoxSix, FlagBoxSeven, FlagBoxEight };
+                            CheckBox[] chkbx = new CheckBox[] { FlagBoxOne, FlagBoxTwo, FlagBoxThree, FlagBoxFour, FlagBoxFive, FlagBoxSix, FlagBoxSeven, FlagBoxEight };
                             byte[] b2 = new byte[] { 1, 2, 4, 8, 16, 32, 64, 128 };
                             byte[] cmdwrt1b = new byte[] { 0 };
                             for (int i = 0; i < chkbx.Length; i++) if (chkbx[i].Checked) cmdwrt1b[0] |= b2[i];
-                            vfd.SendData(ByteHelpers.adoBtCDO8c(Strings.StringTable.PHa6C4pKWL(854) + BitConverter.ToString(cmdwrt1b)), false);
+                            vfd.SendData(ByteHelpers.ToBytes(Strings.StringTable.Get(854) + BitConverter.ToString(cmdwrt1b)), false);
                             vfd.ReadAvailable(0, 999);
                         }
-                        if ((Yn4cZDWH9Z() || ForceWrite) && (EnableCheckTwo.Checked || EnableCheckThree.Checked || EnableCheckFour.Checked || EnableCheckFive.Checked || ExtraOptionCheck.Checked)) {
+                        if ((EnableBtn() || ForceWrite) && (EnableCheckTwo.Checked || EnableCheckThree.Checked || EnableCheckFour.Checked || EnableCheckFive.Checked || ExtraOptionCheck.Checked)) {
                             vfd.Disconnect();
                             EMIc3XilJl(null, null);
                             vfd.Reconnect();
-                        } else if (vim == Strings.StringTable.PHa6C4pKWL(88) || vim == Strings.StringTable.PHa6C4pKWL(88) || vim == Strings.StringTable.PHa6C4pKWL(88)) {
-                            vfd.SendData(ByteHelpers.adoBtCDO8c(Strings.StringTable.PHa6C4pKWL(874)), false);
+                        } else if (vim == Strings.StringTable.Get(88) || vim == Strings.StringTable.Get(88) || vim == Strings.StringTable.Get(88)) {
+                            vfd.SendData(ByteHelpers.ToBytes(Strings.StringTable.Get(874)), false);
                             vfd.SendData(CommandBytes.LabelEndCmd, false);
-                        } else vfd.SendData(ByteHelpers.adoBtCDO8c(Strings.StringTable.PHa6C4pKWL(910)), false);
+                        } else vfd.SendData(ByteHelpers.ToBytes(Strings.StringTable.Get(910)), false);
                         break;
                     case 1:
                     case 2:
                     case 3:
                     case 6:
-                        vfd.SendData(ByteHelpers.adoBtCDO8c(Strings.StringTable.PHa6C4pKWL(954)), false);
+                        vfd.SendData(ByteHelpers.ToBytes(Strings.StringTable.Get(954)), false);
                         if (vfd.ReadExact(1, 500)[0] != 0x4B) throw new Exception(); //比較前返回最後一個byte若是0x4B
 
                         int mo = BitOneCheck.Checked ? (BitTwoCheck.Checked ? 0 : 2) : (BitTwoCheck.Checked ? 1 : 3);
-                        int mvi = I1ycJ5Y9CU() == 2 ? ChannelCombo.SelectedIndex : BankCombo.SelectedIndex;
-                        string cmdwrt_wih = Strings.StringTable.PHa6C4pKWL(512) + string.Format("{0:X2}{1:X2}{2:X2}{3:X2}{4:X2}", TimeoutCombo.SelectedIndex, ModelCombo.SelectedIndex, mo, mvi, SlotCombo.SelectedIndex);
+                        int mvi = getECU() == 2 ? ChannelCombo.SelectedIndex : BankCombo.SelectedIndex;
+                        string cmdwrt_wih = Strings.StringTable.Get(512) + string.Format("{0:X2}{1:X2}{2:X2}{3:X2}{4:X2}", TimeoutCombo.SelectedIndex, ModelCombo.SelectedIndex, mo, mvi, SlotCombo.SelectedIndex);
                         string s3 = "";
                         string s4 = "";
                         for (int i = 0; i < FirstDigitBoxes.Length; i++) s3 += FirstDigitBoxes[i].Text.PadLeft(DigitWidth, '0');
                         for (int i = 0; i < SecondDigitBoxes.Length; i++) s4 += SecondDigitBoxes[i].Text.PadLeft(DigitWidth, '0');
                         cmdwrt_wih += s3 + s4 + (ExtraData == "" ? "".PadRight(120, '0') : ExtraData); //step1 perf/cmd data
-                        vfd.SendData(ByteHelpers.adoBtCDO8c(cmdwrt_wih.PadRight(256, '0')), false); //step1
+                        vfd.SendData(ByteHelpers.ToBytes(cmdwrt_wih.PadRight(256, '0')), false); //step1
                         int ww = ModeSelectCombo.SelectedIndex == 4 ? 3500 : 2000;
                         Thread.Sleep(ww);
                         break;
@@ -146,30 +146,30 @@ namespace VFD_Setup {
                         string s6 = "";
                         for (int i = 0; i < FirstDigitBoxes.Length; i++) s5 += FirstDigitBoxes[i].Text.PadLeft(DigitWidth, '0');
                         for (int i = 0; i < FirstDigitBoxes.Length; i++) s6 += SecondDigitBoxes[i].Text.PadLeft(DigitWidth, '0');
-                        int sn = ByteHelpers.h9uBo7jUwP(CodeBox.Text);
+                        int sn = ByteHelpers.ParseNumber(CodeBox.Text);
                         if (sn == 0x0A0794) {
                             cmdwrt_param += s5 + "A1A1" + s6 + "A1".PadRight(286, '0');
                         } else cmdwrt_param += s5 + s6 + "A1"; //stepA cmd_param
-                        vfd.SendData(ByteHelpers.adoBtCDO8c(cmdwrt_param), false);
+                        vfd.SendData(ByteHelpers.ToBytes(cmdwrt_param), false);
                         vfd.SendData(CommandBytes.FeedCmd31, false);
                         break;
                     case 5:
-                        vfd.SendData(ByteHelpers.adoBtCDO8c("2B"), false);
+                        vfd.SendData(ByteHelpers.ToBytes("2B"), false);
                         vfd.ReadAvailable(0, 999);
-                        vfd.SendData(ByteHelpers.adoBtCDO8c(Strings.StringTable.PHa6C4pKWL(512)), false);
+                        vfd.SendData(ByteHelpers.ToBytes(Strings.StringTable.Get(512)), false);
                         vfd.ReadAvailable(0, 999);
-                        vfd.SendData(ByteHelpers.adoBtCDO8c("ECAA"), false);
+                        vfd.SendData(ByteHelpers.ToBytes("ECAA"), false);
                         if (vfd.ReadExact(1, 500)[0] != 0xAA) throw new Exception(); //比較前返回最後一個byte若是0xAA
                         int manuid = (BitOneCheck.Checked ? 1 : 0) + (BitTwoCheck.Checked ? 2 : 0);
-                        string strw7 = string.Format(Strings.StringTable.PHa6C4pKWL(1318), ModelCombo.SelectedIndex, manuid, ChannelCombo.SelectedIndex, SlotCombo.SelectedIndex, TimeoutCombo.SelectedIndex, RegionCombo.SelectedIndex);
+                        string strw7 = string.Format(Strings.StringTable.Get(1318), ModelCombo.SelectedIndex, manuid, ChannelCombo.SelectedIndex, SlotCombo.SelectedIndex, TimeoutCombo.SelectedIndex, RegionCombo.SelectedIndex);
                         string s7 = "";
                         string s8 = "";
                         for (int i = 0; i < FirstDigitBoxes.Length; i++) s7 += FirstDigitBoxes[i].Text.PadLeft(DigitWidth, '0');
                         for (int i = 0; i < SecondDigitBoxes.Length; i++) s8 += SecondDigitBoxes[i].Text.PadLeft(DigitWidth, '0');
-                        strw7 += Strings.StringTable.PHa6C4pKWL(1402).PadRight(56, '0') + s7 + s8;
-                        vfd.SendData(ByteHelpers.adoBtCDO8c(strw7), false);
+                        strw7 += Strings.StringTable.Get(1402).PadRight(56, '0') + s7 + s8;
+                        vfd.SendData(ByteHelpers.ToBytes(strw7), false);
                         if (vfd.ReadExact(1, 500)[0] != 0xAA) throw new Exception(); //比較前返回最後一個byte若是0xAA
-                        vfd.SendData(ByteHelpers.adoBtCDO8c("73"), false);
+                        vfd.SendData(ByteHelpers.ToBytes("73"), false);
                         if (vfd.ReadExact(1, 500)[0] != 0xAA) throw new Exception(); //比較前返回最後一個byte若是0xAA
                         break;
                     case 7:
@@ -193,10 +193,10 @@ namespace VFD_Setup {
                             y = tbx_dual[i].Text.ToString();
                             x += BitConverter.ToString(Encoding.GetEncoding(CodePage).GetBytes(y)).Replace("-", "");
                             cmdwrt_nu[0] = (byte)(chkbx_dual[i].Checked ? 1 : 0);
-                            vfd.SendData(ByteHelpers.adoBtCDO8c("A1A1"), false);
+                            vfd.SendData(ByteHelpers.ToBytes("A1A1"), false);
                             if (!vfd.SendAndExpectAcks(cmdwrt_dual, 170, 1)) throw new Exception();
                             vfd.SendData(cmdwrt_nu, false);
-                            if (!vfd.SendAndExpectAcks(ByteHelpers.adoBtCDO8c(x + "A1A1"), 170, 1)) throw new Exception();
+                            if (!vfd.SendAndExpectAcks(ByteHelpers.ToBytes(x + "A1A1"), 170, 1)) throw new Exception();
                         }
                         vfd.SendData(CommandBytes.LabelEndCmd, false);
                         break;
@@ -220,7 +220,7 @@ namespace VFD_Setup {
             } finally {
                 vfd.Disconnect();
                 AllEnabled(true);
-                if (sender != null && wr_success) MessageBox.Show(I1ycJ5Y9CU() == 0 ? "If COM port is closed after writing, click \"Load\" will re-select the right port automatically" : "寫入成功");
+                if (sender != null && wr_success) MessageBox.Show(getECU() == 0 ? "If COM port is closed after writing, click \"Load\" will re-select the right port automatically" : "寫入成功");
             }
         }
         private int[] ReadAndPopulateList(SerialConnection vfd,
@@ -237,9 +237,9 @@ namespace VFD_Setup {
 
             if (ret.Length == 0) return null;
             string[] separators = new string[] { "1A", separator };
-            string txt = ByteHelpers.g55Ba2aLW8(ret, false, 1);
+            string txt = ByteHelpers.BytesToText(ret, false, 1);
 
-            if (!Yn4cZDWH9Z()) {
+            if (!EnableBtn()) {
                 txt = txt.Replace("1A1A0D0A", "").Replace("0D0A1A1A", "");
                 txt = txt.Replace("1A0D0A", ""); //以防有漏網之魚
             }
@@ -258,16 +258,16 @@ namespace VFD_Setup {
                     CaseTwoItems = fullstr;
                     break;
                 case 0x03:
-                    HA0cOF34Rr(null);
-                    HA0cOF34Rr(fullstr);
+                    ECUModelF(null);
+                    ECUModelF(fullstr);
                     break;
                 case 0x04:
-                    ECmc9DWgMi(null);
-                    ECmc9DWgMi(fullstr);
+                    ECUMissileF(null);
+                    ECUMissileF(fullstr);
                     break;
                 case 0x05:
-                    s2FvGoBluw = null;
-                    s2FvGoBluw = fullstr;
+                    ECUProduction_List = null;
+                    ECUProduction_List = fullstr;
                     break;
             }
             //傳回各列尾位置

@@ -31,7 +31,7 @@ namespace VFD_Setup
                 AllEnabled(false);
                 statusLabel.Text = "";
 
-                if (Configure(true) == -1)
+                if (CheckECUMaskCRCSr(true) == -1)
                 {
                     MessageBox.Show(Strings.StringTable.Get(414));
                     return;
@@ -42,7 +42,7 @@ namespace VFD_Setup
                 Dev.SendData(CommandBytes.InitCmd, false);
                 Dev.SendData(TextCodec.ByteHelpers.ToBytes("".PadRight(40).Replace(Strings.StringTable.Get(486), Strings.StringTable.Get(492))), false);
                 Thread.Sleep(200);
-                if (GetDeviceType() == 0)
+                if (getECU() == 0)
                 {
                     if (advancedButton.Visible)
                     {
@@ -113,7 +113,7 @@ namespace VFD_Setup
                     RefreshDisplayInfo(null, null);
                     RefreshChannelNames(null, null);
                     CheckBox[] r = { FlagBoxOne, FlagBoxTwo, FlagBoxThree, FlagBoxFour, FlagBoxFive, FlagBoxSix, FlagBoxSeven, FlagBoxEight };
-                    if (HasOptionFlags())
+                    if (EnableBtn())
                     {
                         Dev.SendData(TextCodec.ByteHelpers.ToBytes(Strings.StringTable.Get(520)), false);
                         byte[] data = Dev.ReadAvailable(0, 999);
@@ -141,7 +141,7 @@ namespace VFD_Setup
                         }
                     }
                 }
-                else if (GetDeviceType() == 8)
+                else if (getECU() == 8)
                 {
                     ResetControls(Strings.StringTable.Get(60));
 
@@ -185,7 +185,7 @@ namespace VFD_Setup
 
 
                 }
-                else if (GetDeviceType() == 7)
+                else if (getECU() == 7)
                 {
                     ResetControls(Strings.StringTable.Get(74));
                     if (MainTabs.SelectedIndex > 0)
@@ -229,7 +229,7 @@ namespace VFD_Setup
                 }
                 else
                 {
-                    if (GetDeviceType() == 2 || GetDeviceType() == 4 || GetDeviceType() == 5)
+                    if (getECU() == 2 || getECU() == 4 || getECU() == 5)
                     {
                         ClearReferences(0);
                         BankCombo.Items.Clear();
@@ -239,7 +239,7 @@ namespace VFD_Setup
                     }
 
                     byte[] data = null;
-                    if (GetDeviceType() == 4)
+                    if (getECU() == 4)
                     {
                         ResetControls(Strings.StringTable.Get(546));
                         ClearReferences(0);
@@ -276,7 +276,7 @@ namespace VFD_Setup
                         else
                             HexTextTwo.Text = hexOut_n.Substring(80, 80);
                     }
-                    else if (GetDeviceType() == 5)
+                    else if (getECU() == 5)
                     {
                         ResetControls(Strings.StringTable.Get(14));
                         ClearReferences(0);
@@ -305,7 +305,7 @@ namespace VFD_Setup
                     {
                         ResetControls(Strings.StringTable.Get(0));
                         ClearReferences(0);
-                        if (GetDeviceType() == 6) Thread.Sleep(1000);
+                        if (getECU() == 6) Thread.Sleep(1000);
                         Dev.SendData(CommandBytes.OpenDrawerCmd2, false);
                         if (!Dev.WaitForBytes(1, 500))
                             throw new Exception(Strings.StringTable.Get(572));
@@ -323,7 +323,7 @@ namespace VFD_Setup
                             case 2: BitOneCheck.Checked = true; BitTwoCheck.Checked = false; break;
                             case 3: BitOneCheck.Checked = BitTwoCheck.Checked = false; break;
                         }
-                        if (GetDeviceType() == 2) ChannelCombo.SelectedIndex = data[4];
+                        if (getECU() == 2) ChannelCombo.SelectedIndex = data[4];
                         else BankCombo.SelectedIndex = data[4];
                         SlotCombo.SelectedIndex = data[6];
 

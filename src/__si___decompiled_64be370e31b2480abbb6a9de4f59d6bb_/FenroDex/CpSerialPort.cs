@@ -57,7 +57,7 @@ namespace DeviceProtocol
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void ClearInputBuffer()
 		{
-			if (this.PortName != StringTable.PHa6C4pKWL(33772)) 
+			if (this.PortName != StringTable.Get(33772)) 
 				this.Port.DiscardInBuffer();
 		}
 
@@ -80,16 +80,16 @@ namespace DeviceProtocol
 			{
 				return this.ConnectPort(this.PortName, baudRate);
 			}
-			return this.ConnectPort(StringTable.PHa6C4pKWL(33432) + portNumber, baudRate);
+			return this.ConnectPort(StringTable.Get(33432) + portNumber, baudRate);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool ConnectPort(string portName, int baudRate)
 		{
-			if (portName == StringTable.PHa6C4pKWL(33792) || portName == StringTable.PHa6C4pKWL(33772))
+			if (portName == StringTable.Get(33792) || portName == StringTable.Get(33772))
 			{
 				this.PortName = portName;
-				return this.ConnectTcp(StringTable.PHa6C4pKWL(33806), StringTable.PHa6C4pKWL(33836));
+				return this.ConnectTcp(StringTable.Get(33806), StringTable.Get(33836));
 			}
 			bool result;
 			try
@@ -124,7 +124,7 @@ namespace DeviceProtocol
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool Disconnect()
 		{
-			if (this.PortName == StringTable.PHa6C4pKWL(33772))
+			if (this.PortName == StringTable.Get(33772))
 			{
 				try
 				{
@@ -177,7 +177,7 @@ namespace DeviceProtocol
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool SendData(byte[] data, bool byteByByte = false)
 		{
-			if (this.PortName == StringTable.PHa6C4pKWL(33772))
+			if (this.PortName == StringTable.Get(33772))
 			{
 				char[] chars = new char[data.Length];
 				for (int i = 0; i < data.Length; i++)
@@ -288,7 +288,7 @@ namespace DeviceProtocol
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool WaitForBytes(int count, int timeout)
 		{
-			if (this.PortName == StringTable.PHa6C4pKWL(33772))
+			if (this.PortName == StringTable.Get(33772))
 			{
 				DateTime deadline = DateTime.Now.AddMilliseconds((double)timeout);
 				do
@@ -329,7 +329,7 @@ namespace DeviceProtocol
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public byte[] ReadAvailable(byte terminator = 0, int maxCount = 999)
 		{
-			if (this.PortName == StringTable.PHa6C4pKWL(33772))
+			if (this.PortName == StringTable.Get(33772))
 			{
 				byte[] buffer = new byte[65536];
 				System.Threading.Thread.Sleep(200);
@@ -450,7 +450,7 @@ namespace DeviceProtocol
 			bool result;
 			try
 			{
-				this.tcpClient = new TcpClient(host, ByteHelpers.h9uBo7jUwP(port));
+				this.tcpClient = new TcpClient(host, ByteHelpers.ParseNumber(port));
 				this.networkStream = new NetworkStream(this.tcpClient.Client);
 				this.reader = new StreamReader(this.networkStream);
 				this.writer = new StreamWriter(this.networkStream);

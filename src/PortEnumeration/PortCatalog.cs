@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Win32;
+
+namespace PortEnumeration
+{
+    internal static class PortCatalog
+    {
+        // One entry a present port: "<bus>#<VID><PID> <port name> <friendly name>", ending in '\a'
+        // for a display with its own USB interface (service usbser).
+        public static string[] GetPortEntries()
+        {
+            List<string> entries = new List<string>();
+            RegistryKey present = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DEVICEMAP\SERIALCOMM");
+            RegistryKey buses = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum");
+            if (present == null || buses == null) return entries.ToArray();
+            List<string> ports = new List<string>();
+            foreach (string name in present.GetValueNames()) ports.Add(present.GetValue(name).ToString());
+            foreach (string bus in buses.GetSubKeyNames())
+            {
+                RegistryKey devices = buses.OpenSubKey(bus);
+                foreach (string device in devices.GetSubKeyNames())
+                {
+                    foreach (string instance in devices.OpenSubKey(device).GetSubKeyNames())
+                    {
+                        RegistryKey details = devices.OpenSubKey(device + "\\" + instance);
+                        RegistryKey parameters = details.OpenSubKey("Device Parameters");
+                        string port = parameters == null ? null : parameters.GetValue("PortName") as string;
+                        if (port == null || !ports.Contains(port)) continue;
+                        bool ownUsb = string.Equals(details.GetValue("Service") as string, "usbser", StringComparison.OrdinalIgnoreCase);
+                        entries.Add(bus.ToUpper() + "#" + DeviceCode(device.ToUpper()) + " " + port + " " + details.GetValue("FriendlyName") + (ownUsb ? "\a" : ""));
+                    }
+                }
+            }
+            return entries.ToArray();
+        }
+
+        // "VID_0403&PID_6001" -> "04036001".
+        private static string DeviceCode(string device)
+        {
+            int vid = device.IndexOf("VID_"), pid = device.IndexOf("PID_");
+            if (vid < 0 || pid < 0) return device.PadRight(8, '0').Substring(0, 8);
+            return device.Substring(vid + 4, 4) + device.Substring(pid + 4, 4);
+        }
+    }
+}

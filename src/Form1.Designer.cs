@@ -31,7 +31,7 @@ namespace VFD_Setup
             components = new System.ComponentModel.Container();
             SuspendLayout();
             Text = "VFD Setup";
-            ClientSize = new Size(940, 560);
+            ClientSize = new Size(1010, 560);
             AllowDrop = true;
             DragEnter += (s, e) => e.Effect = DragDropEffects.Copy;
             DragDrop += new DragEventHandler(OnFilesDropped);
@@ -62,7 +62,7 @@ namespace VFD_Setup
             portLabel = AddLabel(dynamicPanel, "", 40, 36);
             portLabel.Size = new Size(650, 20);
 
-            MainTabs = new TabControl { Location = new Point(5, 98), Size = new Size(630, 420) };
+            MainTabs = new TabControl { Location = new Point(5, 98), Size = new Size(700, 420) };
             TabPage settingsTab = new TabPage("Settings"), deviceTab = new TabPage("Device"), buttonsTab = new TabPage("Buttons");
             MainTabs.TabPages.AddRange(new[] { settingsTab, deviceTab, buttonsTab });
             delayLabel = AddLabel(settingsTab, "Command mode", 5, 10);
@@ -85,21 +85,21 @@ namespace VFD_Setup
             SecondDigitBoxes = new TextBox[20];
             for (int i = 0; i < 20; i++)
             {
-                FirstDigitBoxes[i] = AddText(settingsTab, "FirstDigitBox" + i, 5 + 30 * i, 130, 29);
-                SecondDigitBoxes[i] = AddText(settingsTab, "SecondDigitBox" + i, 5 + 30 * i, 185, 29);
+                FirstDigitBoxes[i] = AddText(settingsTab, "FirstDigitBox" + i, 5 + 34 * i, 130, 33);
+                SecondDigitBoxes[i] = AddText(settingsTab, "SecondDigitBox" + i, 5 + 34 * i, 185, 33);
                 FirstDigitBoxes[i].TextChanged += new EventHandler(RefreshDisplayInfo);
                 SecondDigitBoxes[i].TextChanged += new EventHandler(RefreshDisplayInfo);
             }
-            PartNumEditedLbl = AddText(settingsTab, "PartNumEditedLbl", 5, 155, 600);
+            PartNumEditedLbl = AddText(settingsTab, "PartNumEditedLbl", 5, 155, 675);
             PartNumEditedLbl.Leave += new EventHandler(PartNumMask_Leave);
-            HardwareNumEditedLbl = AddText(settingsTab, "HardwareNumEditedLbl", 5, 210, 600);
+            HardwareNumEditedLbl = AddText(settingsTab, "HardwareNumEditedLbl", 5, 210, 675);
             HardwareNumEditedLbl.Leave += new EventHandler(HardwareMask_Leave);
             HexTextOne = AddText(settingsTab, "HexTextOne", 0, 0, 10);
             HexTextTwo = AddText(settingsTab, "HexTextTwo", 0, 0, 10);
             HexTextOne.Visible = HexTextTwo.Visible = false;
             HexTextOne.TextChanged += new EventHandler(RefreshDisplayInfo);
             HexTextTwo.TextChanged += new EventHandler(RefreshDisplayInfo);
-            channelGroup = new GroupBox { Text = "Channels", Location = new Point(5, 245), Size = new Size(605, 140) };
+            channelGroup = new GroupBox { Text = "Channels", Location = new Point(5, 245), Size = new Size(675, 140) };
             settingsTab.Controls.Add(channelGroup);
             ChannelEnableOne = AddCheck(channelGroup, "ChannelEnableOne", "", 10, 20);
             ChannelEnableTwo = AddCheck(channelGroup, "ChannelEnableTwo", "", 10, 50);
@@ -136,7 +136,7 @@ namespace VFD_Setup
             GetECUEditedText = AddText(buttonsTab, "GetECUEditedText", 240, 98, 300);
             txtDesignExtra = AddText(buttonsTab, "txtDesignExtra", 240, 128, 300);
 
-            rightGroupBox = new GroupBox { Location = new Point(715, 98), Size = new Size(140, 300) };
+            rightGroupBox = new GroupBox { Location = new Point(785, 98), Size = new Size(140, 300) };
             saveButton = AddButton(rightGroupBox, "saveButton", "Save", 10, 15, SaveSettingsClick);
             loadButton = AddButton(rightGroupBox, "loadButton", "Load", 10, 45, LoadSettingsClick);
             scanButton = AddButton(rightGroupBox, "scanButton", "Compare", 10, 75, CompareSettingsClick);
@@ -146,13 +146,13 @@ namespace VFD_Setup
             helpButton = AddButton(rightGroupBox, "helpButton", "Help", 10, 195, null);
             advancedButton = AddButton(rightGroupBox, "advancedButton", "Advanced", 10, 225, null);
             applyButton = AddButton(rightGroupBox, "applyButton", "Apply", 10, 255, null);
-            OptionsGroup = new GroupBox { Text = "Options", Location = new Point(860, 98), Size = new Size(75, 270), Visible = false };
+            OptionsGroup = new GroupBox { Text = "Options", Location = new Point(930, 98), Size = new Size(75, 270), Visible = false };
             CheckBox[] flags = new CheckBox[8];
             for (int i = 0; i < flags.Length; i++) flags[i] = AddCheck(OptionsGroup, "FlagBox" + (i + 1), "F" + (i + 1), 8, 20 + 30 * i);
             FlagBoxOne = flags[0]; FlagBoxTwo = flags[1]; FlagBoxThree = flags[2]; FlagBoxFour = flags[3];
             FlagBoxFive = flags[4]; FlagBoxSix = flags[5]; FlagBoxSeven = flags[6]; FlagBoxEight = flags[7];
 
-            sidePanel = new Panel { Location = new Point(640, 405), Size = new Size(295, 115) };
+            sidePanel = new Panel { Location = new Point(710, 405), Size = new Size(295, 115) };
             autoRepeatCheckBox = AddCheck(sidePanel, "autoRepeatCheckBox", "Auto repeat", 5, 0);
             verboseCheckBox = AddCheck(sidePanel, "verboseCheckBox", "Verbose", 150, 0);
             customTextBox = AddText(sidePanel, "customTextBox", 5, 28, 100);

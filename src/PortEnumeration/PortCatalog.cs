@@ -10,27 +10,28 @@ namespace PortEnumeration
         // for a display with its own USB interface (service usbser).
         public static string[] GetPortEntries()
         {
-            List<string> entries = new List<string>();
-            RegistryKey present = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DEVICEMAP\SERIALCOMM");
-            RegistryKey buses = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum");
-            if (present == null || buses == null) return entries.ToArray();
-            List<string> ports = new List<string>();
-            foreach (string name in present.GetValueNames()) ports.Add(present.GetValue(name).ToString());
-            foreach (string bus in buses.GetSubKeyNames())
+            List<string> entries = new List<string>(), ports = new List<string>();
+            using (RegistryKey present = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DEVICEMAP\SERIALCOMM"))
             {
-                RegistryKey devices = buses.OpenSubKey(bus);
-                foreach (string device in devices.GetSubKeyNames())
-                {
-                    foreach (string instance in devices.OpenSubKey(device).GetSubKeyNames())
-                    {
-                        RegistryKey details = devices.OpenSubKey(device + "\\" + instance);
-                        RegistryKey parameters = details.OpenSubKey("Device Parameters");
-                        string port = parameters == null ? null : parameters.GetValue("PortName") as string;
-                        if (port == null || !ports.Contains(port)) continue;
-                        bool ownUsb = string.Equals(details.GetValue("Service") as string, "usbser", StringComparison.OrdinalIgnoreCase);
-                        entries.Add(bus.ToUpper() + "#" + DeviceCode(device.ToUpper()) + " " + port + " " + details.GetValue("FriendlyName") + (ownUsb ? "\a" : ""));
-                    }
-                }
+                if (present == null) return entries.ToArray();
+                foreach (string name in present.GetValueNames()) ports.Add(present.GetValue(name).ToString());
+            }
+            using (RegistryKey buses = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum"))
+            {
+                if (buses == null) return entries.ToArray();
+                foreach (string bus in buses.GetSubKeyNames())
+                    using (RegistryKey devices = buses.OpenSubKey(bus))
+                        foreach (string device in devices.GetSubKeyNames())
+                            using (RegistryKey instances = devices.OpenSubKey(device))
+                                foreach (string instance in instances.GetSubKeyNames())
+                                    using (RegistryKey details = instances.OpenSubKey(instance))
+                                    using (RegistryKey parameters = details.OpenSubKey("Device Parameters"))
+                                    {
+                                        string port = parameters == null ? null : parameters.GetValue("PortName") as string;
+                                        if (port == null || !ports.Contains(port)) continue;
+                                        bool ownUsb = string.Equals(details.GetValue("Service") as string, "usbser", StringComparison.OrdinalIgnoreCase);
+                                        entries.Add(bus.ToUpper() + "#" + DeviceCode(device.ToUpper()) + " " + port + " " + details.GetValue("FriendlyName") + (ownUsb ? "\a" : ""));
+                                    }
             }
             return entries.ToArray();
         }

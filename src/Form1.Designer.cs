@@ -60,6 +60,7 @@ namespace VFD_Setup
             connectButton = AddButton(dynamicPanel, "connectButton", "Read", 700, 2, LoadDeviceSettings);
             writeButton = AddButton(dynamicPanel, "writeButton", "Write", 800, 2, RunWriteSequence);
             portLabel = AddLabel(dynamicPanel, "", 40, 36);
+            portLabel.Name = "portLabel";
             portLabel.Size = new Size(650, 20);
 
             MainTabs = new TabControl { Location = new Point(5, 98), Size = new Size(700, 420) };
@@ -146,7 +147,7 @@ namespace VFD_Setup
             helpButton = AddButton(rightGroupBox, "helpButton", "Help", 10, 195, null);
             advancedButton = AddButton(rightGroupBox, "advancedButton", "Advanced", 10, 225, null);
             applyButton = AddButton(rightGroupBox, "applyButton", "Apply", 10, 255, null);
-            OptionsGroup = new GroupBox { Text = "Options", Location = new Point(930, 98), Size = new Size(75, 270), Visible = false };
+            OptionsGroup = new GroupBox { Name = "OptionsGroup", Text = "Options", Location = new Point(930, 98), Size = new Size(75, 270), Visible = false };
             CheckBox[] flags = new CheckBox[8];
             for (int i = 0; i < flags.Length; i++) flags[i] = AddCheck(OptionsGroup, "FlagBox" + (i + 1), "F" + (i + 1), 8, 20 + 30 * i);
             FlagBoxOne = flags[0]; FlagBoxTwo = flags[1]; FlagBoxThree = flags[2]; FlagBoxFour = flags[3];

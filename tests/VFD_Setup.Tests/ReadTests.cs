@@ -1,20 +1,93 @@
+using System.Diagnostics;
+using System.Windows.Forms;
 using Xunit;
 
 namespace VFD_Setup.Tests
 {
+    // Jobs 2 and 3: find the device's port, read its settings.
     public class ReadTests
     {
+        [Fact]
+        public void PortListSelectsAndDescribesTheStandInPort()
+        {
+            using (new StandIn(0, 11))
+            using (Window window = new Window())
+            {
+                window.Until(() => window.Text("ProfileCombo").StartsWith("COM11 "));
+                Assert.StartsWith("USB VID_0403 PID_6001", window.Text("portLabel"));
+                Assert.True(window.Get<ComboBox>("ModelCombo").Visible);
+                using (new StandIn(0, 12, "usbser"))
+                {
+                    ComboBox ports = window.Get<ComboBox>("ProfileCombo");
+                    window.Until(() => ports.Items.Count == 2);
+                    ports.SelectedIndex = ports.Items.IndexOf(ports.Items[0].ToString().StartsWith("COM12") ? ports.Items[0] : ports.Items[1]);
+                    Assert.EndsWith("\a", window.Text("ProfileCombo"));
+                    Assert.False(window.Get<ComboBox>("ModelCombo").Visible);
+                }
+            }
+        }
+
         [Theory]
-        [InlineData(0, "Device ID: 100200")]
-        [InlineData(4, "Device ID: 657300")]
-        public void ReadFillsTheWindowFromTheDevice(int family, string status)
+        [InlineData(0, "Device ID: 100200", "MAX HP", "100%", "00570045004C0043004F004D0045")]
+        [InlineData(1, "Device ID: 100201", "CD220", "100%", "48454C4C4F20574F524C44")]
+        [InlineData(2, "Device ID: 100202", "CD220", "100%", "48454C4C4F20574F524C44")]
+        [InlineData(3, "Device ID: 100203", "CD220", "100%", "48454C4C4F20574F524C44")]
+        [InlineData(4, "Device ID: 657300", "PD300", "75%", "00500044003300300030002000520045004100440059")]
+        [InlineData(5, "Device ID: 100205", "LD240", "75%", "004C0044003200340030002000520045004100440059")]
+        [InlineData(6, "Device ID: 100206", "CD220", "100%", "48454C4C4F20574F524C44")]
+        [InlineData(7, "Device ID: 100207", "TX-T", "100%", "0808080808")]
+        [InlineData(8, "Device ID: 100208", "TX-IV", "50%", "0808080808")]
+        public void ReadFillsTheWindowFromTheDevice(int family, string status, string model, string brightness, string line)
         {
             using (new StandIn(family, 20 + family))
             using (Window window = new Window("", 20 + family))
             {
                 window.Click("connectButton");
-                Assert.Equal(status, window.Text("statusLabel"));
                 Assert.Empty(window.Messages);
+                Assert.Equal(status, window.Text("statusLabel"));
+                Assert.Equal(model, window.Text("ModeSelectCombo"));
+                Assert.Equal(brightness, window.Text("SlotCombo"));
+                Assert.StartsWith(line, window.Line("FirstDigitBoxes"));
+                if (family == 7) Assert.Equal("Coffee 2.50", window.Text("ChannelValueOne"));
+                if (family == 8) Assert.Equal("Channel A", window.Text("ChannelValueOne"));
+            }
+        }
+
+        [Fact]
+        public void ReadInRdModeFillsTheInfoBoxes()
+        {
+            using (new StandIn(0, 30))
+            using (Window window = new Window("RD", 30))
+            {
+                window.Click("connectButton");
+                Assert.Equal("Info 18", window.Text("InfoBox5"));
+                Assert.Equal("Info 66", window.Text("InfoBox6"));
+            }
+        }
+
+        [Fact]
+        public void ReadWithoutDeviceSaysSoAndEnablesTheWindow()
+        {
+            Window window;
+            using (new StandIn(0, 31)) window = new Window("", 31);
+            using (window)
+            {
+                window.Click("connectButton");
+                Assert.Equal(new[] { "No device found, check the COM port" }, window.Messages);
+                Assert.True(window.Get<Button>("connectButton").Enabled);
+            }
+        }
+
+        [Fact]
+        public void IdentifyingASilentPortGivesMinusOne()
+        {
+            using (Process silent = Process.Start("socat", "PTY,link=COM32,raw,echo=0 SYSTEM:'cat >/dev/null'"))
+            {
+                while (!System.IO.File.Exists("COM32")) System.Threading.Thread.Sleep(20);
+                int baud = 0;
+                string[] info = { "", "", "", "", "", "" };
+                Assert.Equal(-1, TextCodec.ByteHelpers.CheckECUMask("COM32", new[] { "9600", "19200" }, ref baud, ref info));
+                silent.Kill();
             }
         }
     }

@@ -29,6 +29,14 @@ namespace VFD_Setup.Tests
             StatePath = "COM" + port + ".state";
         }
 
+        // A pty linked as COM<port> whose other end is the given shell command, in place of a display.
+        public static Process Fake(int port, string command)
+        {
+            Process socat = Process.Start(new ProcessStartInfo("socat", "PTY,link=COM" + port + ",raw,echo=0 SYSTEM:'" + command + "'") { UseShellExecute = false });
+            while (!File.Exists("COM" + port)) Thread.Sleep(20);
+            return socat;
+        }
+
         public string State(string key)
         {
             string line = File.ReadAllLines(StatePath).FirstOrDefault(l => l.StartsWith(key + "="));
@@ -48,6 +56,7 @@ namespace VFD_Setup.Tests
         public readonly Form1 Form;
         public readonly List<string> Messages = new List<string>();
         public string File;
+        private int dialogTicks;
         private readonly System.Windows.Forms.Timer answerer = new System.Windows.Forms.Timer { Interval = 50 };
 
         public Window(string argument = "", int port = 0)
@@ -104,16 +113,12 @@ namespace VFD_Setup.Tests
                     Messages.Add((string)text.GetValue(open));
                     open.Close();
                 }
-                if (open.GetType().Name != "DialogForm" || !open.Visible) continue;
+                if (open.GetType().Name != "DialogForm" || !open.Visible || ++dialogTicks < 10) continue;
+                dialogTicks = 0;
                 FileDialog dialog = (FileDialog)open.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open);
-                if (File == null)
-                {
-                    open.Close();
-                    continue;
-                }
-                Field<ComboBox>(dialog, "fileNameComboBox").Text = File;
+                if (File != null) Field<ComboBox>(dialog, "fileNameComboBox").Text = File;
+                Field<Button>(dialog, File == null ? "cancelButton" : "openSaveButton").PerformClick();
                 File = null;
-                Field<Button>(dialog, "openSaveButton").PerformClick();
             }
         }
 

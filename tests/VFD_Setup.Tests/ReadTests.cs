@@ -81,9 +81,8 @@ namespace VFD_Setup.Tests
         [Fact]
         public void IdentifyingASilentPortGivesMinusOne()
         {
-            using (Process silent = Process.Start("socat", "PTY,link=COM32,raw,echo=0 SYSTEM:'cat >/dev/null'"))
+            using (Process silent = StandIn.Fake(32, "cat >/dev/null"))
             {
-                while (!System.IO.File.Exists("COM32")) System.Threading.Thread.Sleep(20);
                 int baud = 0;
                 string[] info = { "", "", "", "", "", "" };
                 Assert.Equal(-1, TextCodec.ByteHelpers.CheckECUMask("COM32", new[] { "9600", "19200" }, ref baud, ref info));

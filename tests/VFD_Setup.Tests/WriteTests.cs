@@ -65,9 +65,8 @@ namespace VFD_Setup.Tests
                 window.Click("writeButton");
                 Assert.Equal(new[] { "Connection failed" }, window.Messages);
                 System.IO.File.WriteAllBytes("one.bin", new byte[] { 1 });
-                using (Process noAck = Process.Start("socat", "PTY,link=COM51,raw,echo=0 SYSTEM:'while head -c1 >/dev/null; do cat one.bin; done'"))
+                using (Process noAck = StandIn.Fake(51, "while head -c1 >/dev/null; do cat one.bin; done"))
                 {
-                    window.Until(() => System.IO.File.Exists("COM51"));
                     window.Click("writeButton");
                     noAck.Kill();
                 }

@@ -20,7 +20,7 @@ namespace VFD_Setup.Tests
                 {
                     ComboBox ports = window.Get<ComboBox>("ProfileCombo");
                     window.Until(() => ports.Items.Count == 2);
-                    ports.SelectedIndex = ports.Items.IndexOf(ports.Items[0].ToString().StartsWith("COM12") ? ports.Items[0] : ports.Items[1]);
+                    ports.SelectedIndex = ports.Items[0].ToString().StartsWith("COM12") ? 0 : 1;
                     Assert.EndsWith("\a", window.Text("ProfileCombo"));
                     Assert.False(window.Get<ComboBox>("ModelCombo").Visible);
                 }

@@ -225,7 +225,8 @@ namespace VFD_Setup
         {
             Control[] shown = { ModelCombo, RegionCombo, BankCombo, ChannelCombo, SlotCombo, TimeoutCombo, BitOneCheck, BitTwoCheck,
                 PartNumEditedLbl, HardwareNumEditedLbl, ChannelEnableOne, ChannelEnableTwo, ChannelEnableThree, ChannelEnableFour,
-                ChannelValueOne, ChannelValueTwo, ChannelValueThree, ChannelValueFour };
+                ChannelValueOne, ChannelValueTwo, ChannelValueThree, ChannelValueFour, FlagBoxOne, FlagBoxTwo, FlagBoxThree, FlagBoxFour,
+                FlagBoxFive, FlagBoxSix, FlagBoxSeven, FlagBoxEight, txtDesignSpeed, txtDesignRPM, txtDesignEthanol, GetECUEditedText };
             string[] window = Array.ConvertAll(shown, SettingText);
             HadError = false;
             LoadDeviceSettings(null, null);

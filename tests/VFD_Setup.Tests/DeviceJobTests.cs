@@ -25,14 +25,16 @@ namespace VFD_Setup.Tests
         [Fact]
         public void CompareNamesWhatDiffersAndKeepsTheWindow()
         {
-            using (new StandIn(3, 81))
+            using (new StandIn(0, 81))
             using (Window window = new Window("", 81))
             {
                 window.Click("connectButton");
                 window.Get<ComboBox>("SlotCombo").SelectedIndex = 0;
+                window.Get<CheckBox>("FlagBox4").Checked = true;
                 window.Click("scanButton");
-                Assert.Equal("The device differs (window / device):\nSlotCombo: 25% / 100%\n".Replace("\n", System.Environment.NewLine), window.Messages[0]);
+                Assert.Equal("The device differs (window / device):\nSlotCombo: 25% / 100%\nFlagBox4: True / False\n".Replace("\n", System.Environment.NewLine), window.Messages[0]);
                 Assert.Equal("25%", window.Text("SlotCombo"));
+                Assert.True(window.Get<CheckBox>("FlagBox4").Checked);
             }
         }
 

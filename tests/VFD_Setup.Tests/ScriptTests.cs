@@ -63,12 +63,16 @@ namespace VFD_Setup.Tests
             using (new StandIn(1, 71))
             using (Window window = new Window("", 71))
             {
+                File.Delete("missing.bmp");
                 window.Get<TextBox>("filePathTextBox").Text = "missing.bmp";
                 File.WriteAllText("failing.txt", "B I\r\nB G\r\n");
                 Drop(window, "failing.txt");
                 ScriptButtons(window).First(button => button.Text == "Start Script").PerformClick();
                 Assert.Equal(new[] { "Import failed", "Finished!" }, window.Messages);
                 Assert.Equal("", window.Text("statusLabel"));
+                File.WriteAllText("missing.bmp", "BM");
+                ScriptButtons(window).First(button => button.Text == "Start Script").PerformClick();
+                Assert.Equal("Device ID: 100201", window.Text("statusLabel"));
             }
         }
     }

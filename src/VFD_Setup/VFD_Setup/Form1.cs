@@ -72,6 +72,7 @@ namespace VFD_Setup {
                 }
             }
 
+            HadError = false;
             try {
                 for (var i = 0; i < scriptLines.Length; i++) {
                     if (HadError) break;

@@ -77,8 +77,12 @@ namespace VFD_Setup
                 {
                     AllEnabled(false);
                     ForceWrite = false;
-                    string lines = File.ReadAllText(ofd.FileName);
-                    if (ParseSettings(lines) == false) MessageBox.Show("Settings Error!");
+                    try
+                    {
+                        string lines = File.ReadAllText(ofd.FileName);
+                        if (ParseSettings(lines) == false) MessageBox.Show("Settings Error!");
+                    }
+                    catch { MessageBox.Show("Settings Error!"); }
                     scriptPath = ofd.FileName;
                     AllEnabled(true);
                 }
@@ -93,7 +97,11 @@ namespace VFD_Setup
                     if (ParseSettings(lines) == false) MessageBox.Show("Settings Error!");
                     AllEnabled(true);
                 }
-                catch { }
+                catch
+                {
+                    MessageBox.Show("Settings Error!");
+                    AllEnabled(true);
+                }
             }
         }
 
@@ -188,7 +196,7 @@ namespace VFD_Setup
                     TimeoutCombo.Items.AddRange(ECUFormat_List);
                 }
                 string[] strA = { "\r\n", "\n" };
-                string[] SetA = str.Split(strA, StringSplitOptions.RemoveEmptyEntries);
+                string[] SetA = str.Split(strA, StringSplitOptions.None);
                 string[] SetStr = SetA[0].Split(',');
                 ECUselected(Convert.ToInt32(SetStr[0]));
                 SelectModeByName(SetStr[1]);

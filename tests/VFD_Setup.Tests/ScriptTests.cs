@@ -34,6 +34,13 @@ namespace VFD_Setup.Tests
                 File.WriteAllText("logo.bmp", "BM");
                 Drop(window, "logo.bmp");
                 Assert.Equal(Path.GetFullPath("logo.bmp"), window.Text("filePathTextBox"));
+                File.Delete("gone.cfg");
+                Drop(window, "gone.cfg");
+                File.WriteAllText("short.txt", "B L\r\nB\r\n");
+                Drop(window, "short.txt");
+                ScriptButtons(window).First(button => button.Text == "Start Script").PerformClick();
+                Assert.Equal(new[] { "Load Error!", "Settings Error!", "Index was outside the bounds of the array." }, window.Messages);
+                Assert.True(window.Get<Button>("loadButton").Enabled);
             }
         }
 

@@ -43,6 +43,24 @@ namespace VFD_Setup.Tests
         }
 
         [Fact]
+        public void EmptyMessageLineLoadsBackEmpty()
+        {
+            using (Window window = new Window())
+            {
+                File.Delete("emptyline.cfg");
+                window.Get<TextBox>("HardwareNumEditedLbl").Text = "0042";
+                window.File = Path.GetFullPath("emptyline.cfg");
+                window.Click("saveButton");
+                window.Get<TextBox>("HardwareNumEditedLbl").Text = "";
+                window.File = Path.GetFullPath("emptyline.cfg");
+                window.Click("loadButton");
+                Assert.Empty(window.Messages);
+                Assert.Equal("", window.Text("PartNumEditedLbl"));
+                Assert.Equal("0042", window.Text("HardwareNumEditedLbl"));
+            }
+        }
+
+        [Fact]
         public void DamagedFileSaysSettingsError()
         {
             using (Window window = new Window())

@@ -22,8 +22,11 @@ namespace VFD_Setup {
                 else if (path.EndsWith(StringTable.Get(260))) {
                     AllEnabled(false);
                     ForceWrite = false;
-                    var content = File.ReadAllText(path);
-                    if (!ParseSettings(content, "")) MessageBox.Show(StringTable.Get(272));
+                    try {
+                        var content = File.ReadAllText(path);
+                        if (!ParseSettings(content, "")) MessageBox.Show(StringTable.Get(272));
+                    }
+                    catch { MessageBox.Show(StringTable.Get(272)); }
                     scriptPath = path;
                     AllEnabled(true);
                 }
@@ -120,7 +123,7 @@ namespace VFD_Setup {
                 GC.Collect();
                 MessageBox.Show(StringTable.Get(362));
             }
-            catch { }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
             finally {
                 try {
                     buttons[startIndex].Enabled = true;

@@ -1,5 +1,11 @@
 using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using System.Windows.Forms;
+using DeviceProtocol;
 using Xunit;
 
 namespace VFD_Setup.Tests
@@ -88,6 +94,42 @@ namespace VFD_Setup.Tests
                 Assert.Equal(-1, TextCodec.ByteHelpers.CheckECUMask("COM32", new[] { "9600", "19200" }, ref baud, ref info));
                 silent.Kill();
             }
+        }
+
+        [Fact]
+        public void IdentifyingOverTheNetworkLinkKeepsEveryByte()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 9100);
+            listener.Start();
+            // A display on the network link: after 50 ms, GS I n gets its answer and any other frame comes back as sent.
+            new Thread(() =>
+            {
+                for (int connection = 0; connection < 2; connection++)
+                    using (NetworkStream stream = listener.AcceptTcpClient().GetStream())
+                    {
+                        byte[] frame = new byte[256];
+                        try
+                        {
+                            for (int n; (n = stream.Read(frame, 0, frame.Length)) > 0; )
+                            {
+                                byte[] reply = n != 3 || frame[0] != 0x1D ? frame.Take(n).ToArray() : frame[2] == 2 ? new byte[] { 7 }
+                                    : frame[2] == 1 ? new byte[] { 0x8B } : Encoding.GetEncoding(28591).GetBytes("Ç" + frame[2]);
+                                Thread.Sleep(50);
+                                stream.Write(reply, 0, reply.Length);
+                            }
+                        }
+                        catch (System.IO.IOException) { }
+                    }
+            }) { IsBackground = true }.Start();
+            int baud = 0;
+            string[] info = { "", "", "", "", "", "" };
+            Assert.Equal(7, TextCodec.ByteHelpers.CheckECUMask("Wi-Fi", new[] { "9600" }, ref baud, ref info));
+            Assert.Equal(new[] { "8B", "07", "Ç3", "Ç65", "Ç112", "Ç4" }, info);
+            SerialConnection link = new SerialConnection();
+            Assert.True(link.ConnectPort("Ethernet", 9600));
+            Assert.Equal("\u00AA\u00C7", link.SendAndReadString(new byte[] { 0xAA, 0xC7 }, 2));
+            link.Disconnect();
+            listener.Stop();
         }
     }
 }

@@ -30,7 +30,7 @@ namespace DeviceProtocol
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int BytesAvailable()
 		{
-			return this.Port.BytesToRead;
+			return this.PortName == StringTable.Get(33772) ? this.tcpClient.Available : this.Port.BytesToRead;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -51,7 +51,7 @@ namespace DeviceProtocol
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool IsPortOpen()
 		{
-			return this.Port != null && this.Port.IsOpen;
+			return (this.Port != null && this.Port.IsOpen) || (this.tcpClient != null && this.tcpClient.Connected);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -88,7 +88,7 @@ namespace DeviceProtocol
 		{
 			if (portName == StringTable.Get(33792) || portName == StringTable.Get(33772))
 			{
-				this.PortName = portName;
+				this.PortName = StringTable.Get(33772);
 				return this.ConnectTcp(StringTable.Get(33806), StringTable.Get(33836));
 			}
 			bool result;
@@ -158,6 +158,7 @@ namespace DeviceProtocol
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool WriteBytes(byte[] data, int offset, int count)
 		{
+			if (this.PortName == StringTable.Get(33772)) return this.SendData(data.Skip(offset).Take(count).ToArray(), false);
 			this.Port.Write(data, offset, count);
 			do
 			{
@@ -170,6 +171,7 @@ namespace DeviceProtocol
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool WriteAll(byte[] data, bool byteByByte = false)
 		{
+			if (this.PortName == StringTable.Get(33772)) return this.SendData(data, false);
 			this.Port.Write(data, 0, data.Length);
 			return true;
 		}
@@ -233,7 +235,8 @@ namespace DeviceProtocol
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int ReadBytes(ref byte[] buffer, int count, int timeout = 500)
 		{
-			this.Port.Read(buffer, 0, count);
+			if (this.PortName == StringTable.Get(33772)) this.networkStream.Read(buffer, 0, count);
+			else this.Port.Read(buffer, 0, count);
 			return count;
 		}
 
@@ -243,9 +246,9 @@ namespace DeviceProtocol
 			int result;
 			try
 			{
-				if (this.Port.BytesToRead >= count || this.WaitForBytes(count, timeout))
+				if (this.BytesAvailable() >= count || this.WaitForBytes(count, timeout))
 				{
-					this.Port.Read(buffer, 0, count);
+					this.ReadBytes(ref buffer, count, timeout);
 					result = count;
 				}
 				else
@@ -268,13 +271,13 @@ namespace DeviceProtocol
 			byte[] empty = result = new byte[1];
 			try
 			{
-				if (this.Port.BytesToRead < count && !this.WaitForBytes(count, timeout))
+				if (this.BytesAvailable() < count && !this.WaitForBytes(count, timeout))
 				{
 					result = empty;
 				}
 				else
 				{
-					this.Port.Read(buffer, 0, count);
+					this.ReadBytes(ref buffer, count, timeout);
 					result = buffer;
 				}
 			}
@@ -300,7 +303,7 @@ namespace DeviceProtocol
 					System.Threading.Thread.Sleep(2);
 					Application.DoEvents();
 				}
-				while (this.reader.Peek() == 0);
+				while (this.BytesAvailable() < count);
 				return true;
 			}
 			bool result;
@@ -337,10 +340,11 @@ namespace DeviceProtocol
 				int next = 0;
 				while (next != -1)
 				{
-					next = this.reader.Peek();
+					next = this.BytesAvailable() > 0 ? this.networkStream.ReadByte() : -1;
 					if (next != -1)
 					{
-						buffer[count++] = (byte)this.reader.Read();
+						if (count == buffer.Length) Array.Resize(ref buffer, count * 2);
+						buffer[count++] = (byte)next;
 					}
 				}
 				byte[] data = new byte[count];
@@ -453,7 +457,7 @@ namespace DeviceProtocol
 				this.tcpClient = new TcpClient(host, ByteHelpers.ParseNumber(port));
 				this.networkStream = new NetworkStream(this.tcpClient.Client);
 				this.reader = new StreamReader(this.networkStream);
-				this.writer = new StreamWriter(this.networkStream);
+				this.writer = new StreamWriter(this.networkStream, System.Text.Encoding.GetEncoding(28591));
 				result = true;
 			}
 			catch

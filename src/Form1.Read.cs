@@ -12,7 +12,6 @@ namespace VFD_Setup
 {
     public partial class Form1 : Form
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void LoadDeviceSettings(object e, EventArgs o)
         {
             #region Variable Definitions

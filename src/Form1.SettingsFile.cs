@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 using System.Management;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows.Forms;
 
@@ -11,7 +10,6 @@ namespace VFD_Setup
 {
     public partial class Form1 : Form
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SaveSettingsClick(object sender, EventArgs e)
         {
             SaveFileDialog sfd = new SaveFileDialog();
@@ -64,7 +62,6 @@ namespace VFD_Setup
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadSettingsClick(object sender, EventArgs e)
         {
             if (sender != null)
@@ -105,7 +102,6 @@ namespace VFD_Setup
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ParseSettings(string str, string c_setECUselected = "")
         {
             try
@@ -220,7 +216,6 @@ namespace VFD_Setup
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ApplyGeneralOptions(bool add1, bool remove1, string add2, string remove2)
         {
             BitOneCheck.Checked = add1;
@@ -240,7 +235,6 @@ namespace VFD_Setup
             HardwareMask_Leave(null, null);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetTextFields(bool AddMax, bool RemIgn, bool IgnFrag, bool TQMon, string add_hpID, string removeValue, string addValue, string modify)
         {
             ChannelValueOne.Text = add_hpID;
@@ -249,7 +243,6 @@ namespace VFD_Setup
             ChannelValueFour.Text = modify;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private int CheckECUMaskCRCSr(bool loadfromtitle = true)
         {
             string oldmaskselect = ProfileCombo.Text.Substring(0, ProfileCombo.Text.IndexOf(' '));
@@ -287,7 +280,6 @@ namespace VFD_Setup
         }
         
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateCodePage(object s, EventArgs e)
         {
             if (ChannelCombo.Text == "Decimal Page" && ChannelCombo.SelectedIndex > -1)

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using Metrics;
 
 static class SetupProgram {
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     [STAThread]
     static void Main(string[] args) {
         Application.EnableVisualStyles();

@@ -5,7 +5,6 @@ using Strings;
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Net.Sockets;
 using System.IO.Ports;
@@ -15,25 +14,21 @@ namespace DeviceProtocol
 {
 	internal class SerialConnection
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int GetBaudRate()
 		{
 			return this.Port.BaudRate;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void SetBaudRate(int value)
 		{
 			this.BaudRate = (this.Port.BaudRate = value);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int BytesAvailable()
 		{
 			return this.PortName == StringTable.Get(33772) ? this.tcpClient.Available : this.Port.BytesToRead;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool IsDsrHolding()
 		{
 			bool result;
@@ -48,32 +43,27 @@ namespace DeviceProtocol
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool IsPortOpen()
 		{
 			return (this.Port != null && this.Port.IsOpen) || (this.tcpClient != null && this.tcpClient.Connected);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void ClearInputBuffer()
 		{
 			if (this.PortName != StringTable.Get(33772)) 
 				this.Port.DiscardInBuffer();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public SerialConnection()
 		{
 			this.ChunkSize = 768;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		~SerialConnection()
 		{
 			this.Disconnect();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool Connect(int portNumber, int baudRate)
 		{
 			if (this.PortName != "" && portNumber == 0 && baudRate != 0)
@@ -83,7 +73,6 @@ namespace DeviceProtocol
 			return this.ConnectPort(StringTable.Get(33432) + portNumber, baudRate);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool ConnectPort(string portName, int baudRate)
 		{
 			if (portName == StringTable.Get(33792) || portName == StringTable.Get(33772))
@@ -111,7 +100,6 @@ namespace DeviceProtocol
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool Reconnect()
 		{
 			if (this.PortName != "" && this.BaudRate != 0)
@@ -121,7 +109,6 @@ namespace DeviceProtocol
 			return false;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool Disconnect()
 		{
 			if (this.PortName == StringTable.Get(33772))
@@ -155,7 +142,6 @@ namespace DeviceProtocol
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool WriteBytes(byte[] data, int offset, int count)
 		{
 			if (this.PortName == StringTable.Get(33772)) return this.SendData(data.Skip(offset).Take(count).ToArray(), false);
@@ -168,7 +154,6 @@ namespace DeviceProtocol
 			return true;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool WriteAll(byte[] data, bool byteByByte = false)
 		{
 			if (this.PortName == StringTable.Get(33772)) return this.SendData(data, false);
@@ -176,7 +161,6 @@ namespace DeviceProtocol
 			return true;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool SendData(byte[] data, bool byteByByte = false)
 		{
 			if (this.PortName == StringTable.Get(33772))
@@ -232,7 +216,6 @@ namespace DeviceProtocol
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int ReadBytes(ref byte[] buffer, int count, int timeout = 500)
 		{
 			if (this.PortName == StringTable.Get(33772)) this.networkStream.Read(buffer, 0, count);
@@ -240,7 +223,6 @@ namespace DeviceProtocol
 			return count;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int TryReadBytes(ref byte[] buffer, int count, int timeout = 500)
 		{
 			int result;
@@ -263,7 +245,6 @@ namespace DeviceProtocol
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public byte[] ReadExact(int count, int timeout = 500)
 		{
 			byte[] buffer = new byte[count];
@@ -288,7 +269,6 @@ namespace DeviceProtocol
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool WaitForBytes(int count, int timeout)
 		{
 			if (this.PortName == StringTable.Get(33772))
@@ -329,7 +309,6 @@ namespace DeviceProtocol
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public byte[] ReadAvailable(byte terminator = 0, int maxCount = 999)
 		{
 			if (this.PortName == StringTable.Get(33772))
@@ -385,7 +364,6 @@ namespace DeviceProtocol
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string SendAndReadString(byte[] command, int replyLength)
 		{
 			string text = "";
@@ -402,7 +380,6 @@ namespace DeviceProtocol
 			return text;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool SendAndExpectAcks(byte[] command, byte ack = 170, int ackCount = 1)
 		{
 			byte b = 0;
@@ -436,7 +413,6 @@ namespace DeviceProtocol
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool SendAndCheckReply(byte[] command, byte ack = 170)
 		{
 			byte[] reply = new byte[]
@@ -448,7 +424,6 @@ namespace DeviceProtocol
 			return reply[0] == ack;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool ConnectTcp(string host, string port)
 		{
 			bool result;

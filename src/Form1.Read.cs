@@ -105,7 +105,7 @@ namespace VFD_Setup
                             string hexOut = BitConverter.ToString(hex).Replace(Strings.StringTable.Get(506), "");
                             int hexn = hexOut.LastIndexOf(Strings.StringTable.Get(512)) > 0 ? hexOut.LastIndexOf(Strings.StringTable.Get(512)) - DigitWidth : hexOut.Length - 6;
                             string str = hexOut.Substring(hexOut.IndexOf(Strings.StringTable.Get(512)) + 4, hexn).PadRight(160, '0');
-                            str = UseAlternateEncoding ? TextCodec.ByteHelpers.HexToText(str) : str;
+                            str = UseAlternateEncoding ? TextCodec.ByteHelpers.SwapHighLowBytes(str) : str;
                             t[10 + j].Text = str;
                         }
                     }

@@ -179,8 +179,8 @@ namespace VFD_Setup
                     ModelCombo.Items.Clear(); RegionCombo.Items.Clear(); BankCombo.Items.Clear(); ChannelCombo.Items.Clear(); SlotCombo.Items.Clear(); TimeoutCombo.Items.Clear();
                     CaseOneItems = null; CaseOneItems = STempA[0].Split(o, StringSplitOptions.RemoveEmptyEntries);
                     CaseTwoItems = null; CaseTwoItems = STempA[1].Split(o, StringSplitOptions.RemoveEmptyEntries);
-                    ECUModelF(null); ECUModelF(STempA[2].Split(o, StringSplitOptions.RemoveEmptyEntries));
-                    ECUMissileF(null); ECUMissileF(STempA[3].Split(o, StringSplitOptions.RemoveEmptyEntries));
+                    setMarket(null); setMarket(STempA[2].Split(o, StringSplitOptions.RemoveEmptyEntries));
+                    setModel(null); setModel(STempA[3].Split(o, StringSplitOptions.RemoveEmptyEntries));
                     ECUProduction_List = null; ECUProduction_List = STempA[4].Split(o, StringSplitOptions.RemoveEmptyEntries);
                     ECUFormat_List = null; ECUFormat_List = STempA[5].Split(o, StringSplitOptions.RemoveEmptyEntries);
                     // populate

@@ -76,7 +76,7 @@ namespace VFD_Setup {
                                 ts = false;
                             }
                         }
-                        s = UseAlternateEncoding ? ByteHelpers.HexToText(s) : s; //高低byte反向
+                        s = UseAlternateEncoding ? ByteHelpers.SwapHighLowBytes(s) : s; //高低byte反向
                         cmdwrt[5][5] = (byte)(BitOneCheck.Checked ? 1 : 0);
                         vfd.SendData(cmdwrt[5], false);
                         if (!vfd.SendAndExpectAcks(ByteHelpers.ToBytes(s + "A1A1"), 170, 2)) throw new Exception();
@@ -91,7 +91,7 @@ namespace VFD_Setup {
                                 ts = false;
                             }
                         }
-                        s2 = UseAlternateEncoding ? ByteHelpers.HexToText(s2) : s2; //高低byte反向
+                        s2 = UseAlternateEncoding ? ByteHelpers.SwapHighLowBytes(s2) : s2; //高低byte反向
                         cmdwrt[6][5] = (byte)(BitTwoCheck.Checked ? 1 : 0);
                         vfd.SendData(cmdwrt[6], false);
                         if (!vfd.SendAndExpectAcks(ByteHelpers.ToBytes(s2 + "A1A1"), 170, 2)) throw new Exception();
@@ -105,7 +105,7 @@ namespace VFD_Setup {
                         }
                         if ((EnableBtn() || ForceWrite) && (EnableCheckTwo.Checked || EnableCheckThree.Checked || EnableCheckFour.Checked || EnableCheckFive.Checked || ExtraOptionCheck.Checked)) {
                             vfd.Disconnect();
-                            EMIc3XilJl(null, null);
+                            WriteOBD2Buttons(null, null);
                             vfd.Reconnect();
                         } else if (vim == Strings.StringTable.Get(88) || vim == Strings.StringTable.Get(88) || vim == Strings.StringTable.Get(88)) {
                             vfd.SendData(ByteHelpers.ToBytes(Strings.StringTable.Get(874)), false);
@@ -258,12 +258,12 @@ namespace VFD_Setup {
                     CaseTwoItems = fullstr;
                     break;
                 case 0x03:
-                    ECUModelF(null);
-                    ECUModelF(fullstr);
+                    setMarket(null);
+                    setMarket(fullstr);
                     break;
                 case 0x04:
-                    ECUMissileF(null);
-                    ECUMissileF(fullstr);
+                    setModel(null);
+                    setModel(fullstr);
                     break;
                 case 0x05:
                     ECUProduction_List = null;

@@ -25,7 +25,7 @@ namespace VFD_Setup
             InitializeComponent();
             ModeSelectCombo.Items.AddRange(new object[] { StringTable.Get(0), StringTable.Get(14), StringTable.Get(60), StringTable.Get(74),
                 StringTable.Get(88), StringTable.Get(102), StringTable.Get(546), "SR20/VR38" });
-            ECUMissileF(new string[] { "Standard", "Katakana", "Decimal Page" });
+            setModel(new string[] { "Standard", "Katakana", "Decimal Page" });
             ResetControls(StringTable.Get(0));
             isAdvancedMode = mode == StringTable.Get(384);
             RDmodeset();
@@ -48,7 +48,7 @@ namespace VFD_Setup
                 && (ByteHelpers.GetFirstCode(GetECUEditedText.Text) != "" || ByteHelpers.GetSecondCode(GetECUEditedText.Text) != "");
         }
 
-        private void ECUModelF(string[] items)
+        private void setMarket(string[] items)
         {
             ECUMarket_List = items;
         }
@@ -58,7 +58,7 @@ namespace VFD_Setup
             return ECUMarket_List;
         }
 
-        private void ECUMissileF(string[] items)
+        private void setModel(string[] items)
         {
             ECUModel_List = items;
         }
@@ -70,7 +70,7 @@ namespace VFD_Setup
 
         private void ApplyCodeTable(string[] names)
         {
-            ECUMissileF(names);
+            setModel(names);
         }
 
         private string[] GetEncodingNames()
@@ -101,7 +101,7 @@ namespace VFD_Setup
             SelectModeByName(name);
             CaseOneItems = new string[] { "EPSON", "DSP800", "AEDEX", "UTC/S", "UTC/P", "CD5220" };
             CaseTwoItems = new string[] { "2x20" };
-            ECUModelF(new string[] { "PC437 USA", "PC850 Multilingual", "PC852 Latin 2", "PC866 Cyrillic", "WPC1252", "Big5 (950)", "GB2312 (936)" });
+            setMarket(new string[] { "PC437 USA", "PC850 Multilingual", "PC852 Latin 2", "PC866 Cyrillic", "WPC1252", "Big5 (950)", "GB2312 (936)" });
             ECUProduction_List = new string[] { "25%", "50%", "75%", "100%" };
             ECUFormat_List = new string[] { "Off", "1 min", "5 min", "10 min", "15 min", "20 min", "25 min", "30 min", "35 min", "40 min", "45 min" };
             ComboBox[] lists = { ModelCombo, RegionCombo, BankCombo, ChannelCombo, SlotCombo, TimeoutCombo };
@@ -168,7 +168,7 @@ namespace VFD_Setup
         }
 
         // Writes the OBD2 buttons: label command, enabled byte, text up to A1A1.
-        private void EMIc3XilJl(object sender, EventArgs e)
+        private void WriteOBD2Buttons(object sender, EventArgs e)
         {
             byte[][] labels = { CommandBytes.LabelCmd0, CommandBytes.LabelCmd1, CommandBytes.LabelCmd2, CommandBytes.LabelCmd3, CommandBytes.LabelCmd5 };
             CheckBox[] checks = { EnableCheckTwo, EnableCheckThree, EnableCheckFour, EnableCheckFive, ExtraOptionCheck };

@@ -43,7 +43,7 @@ namespace TextCodec
         }
 
         // Swaps high and low byte of each character of four hex digits.
-        public static string HexToText(string hex)
+        public static string SwapHighLowBytes(string hex)
         {
             StringBuilder swapped = new StringBuilder();
             for (int i = 0; i + 4 <= hex.Length; i += 4) swapped.Append(hex, i + 2, 2).Append(hex, i, 2);

@@ -20,7 +20,7 @@ namespace VFD_Setup.Tests
         public void HexTurnsIntoBytesAndWideCharactersSwapTheirBytes()
         {
             Assert.Equal(new byte[] { 0x1D, 0x49, 0xA9, 0x00 }, ByteHelpers.ToBytes("1D49A900"));
-            Assert.Equal("0041A1A1", ByteHelpers.HexToText("4100A1A1"));
+            Assert.Equal("0041A1A1", ByteHelpers.SwapHighLowBytes("4100A1A1"));
             Assert.Equal("1D49A900", ByteHelpers.BytesToText(new byte[] { 0x1D, 0x49, 0xA9, 0x00 }, true, 0));
         }
 

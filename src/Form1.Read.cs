@@ -30,7 +30,7 @@ namespace VFD_Setup
                 AllEnabled(false);
                 statusLabel.Text = "";
 
-                if (CheckECUMaskCRCSr(true) == -1)
+                if (IdentifyECU(true) == -1)
                 {
                     MessageBox.Show(Strings.StringTable.Get(414));
                     return;

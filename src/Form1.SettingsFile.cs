@@ -243,38 +243,38 @@ namespace VFD_Setup
             ChannelValueFour.Text = modify;
         }
 
-        private int CheckECUMaskCRCSr(bool loadfromtitle = true)
+        private int IdentifyECU(bool fillInfo = true)
         {
-            string oldmaskselect = ProfileCombo.Text.Substring(0, ProfileCombo.Text.IndexOf(' '));
-            string[] STempA = { "", "", "", "", "", "" };
-            TextBox[] AddressArr = { txtDesignSpeed, txtDesignRPM, txtDesignEthanol, txtMaskActive, GetECUEditedText, CodeBox, txtHardwareNum, txtDesignExtra };
-            int temptemp = TargetCombo.SelectedIndex;
+            string portName = ProfileCombo.Text.Substring(0, ProfileCombo.Text.IndexOf(' '));
+            string[] info = { "", "", "", "", "", "" };
+            TextBox[] infoBoxes = { txtDesignSpeed, txtDesignRPM, txtDesignEthanol, txtMaskActive, GetECUEditedText, CodeBox, txtHardwareNum, txtDesignExtra };
+            int baudIndex = TargetCombo.SelectedIndex;
 
-            ECUselected(TextCodec.ByteHelpers.CheckECUMask(oldmaskselect, activeItems, ref temptemp, ref STempA));
-            TargetCombo.SelectedIndex = temptemp;
+            ECUselected(TextCodec.ByteHelpers.CheckECUMask(portName, activeItems, ref baudIndex, ref info));
+            TargetCombo.SelectedIndex = baudIndex;
 
-            if (loadfromtitle)
+            if (fillInfo)
             {
-                for (int i = 0; i < STempA.Length; i++)
+                for (int i = 0; i < info.Length; i++)
                 {
-                    AddressArr[i].Text = "";
-                    AddressArr[i].Text = STempA[i];
+                    infoBoxes[i].Text = "";
+                    infoBoxes[i].Text = info[i];
                 }
             }
             else
             {
                 OBD2button = false;
-                if ((STempA[0] != "8B" && STempA[0] != "88")
-                    || (TextCodec.ByteHelpers.GetFirstCode(STempA[4]) == "" && TextCodec.ByteHelpers.GetSecondCode(STempA[4]) == ""))
+                if ((info[0] != "8B" && info[0] != "88")
+                    || (TextCodec.ByteHelpers.GetFirstCode(info[4]) == "" && TextCodec.ByteHelpers.GetSecondCode(info[4]) == ""))
                     OBD2button = true;
             }
-            if (STempA[3].Contains("MAX HP"))
+            if (info[3].Contains("MAX HP"))
             {
-                SelectModeByName(STempA[3]);
+                SelectModeByName(info[3]);
             }
             else if (getECU() == 0)
             {
-                SelectModeByName(STempA[4]);
+                SelectModeByName(info[4]);
             }
             return getECU();
         }

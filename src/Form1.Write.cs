@@ -28,7 +28,7 @@ namespace VFD_Setup {
                 Application.DoEvents();
                 if (!EnableBtn() && MainTabs.SelectedIndex > 1) MainTabs.SelectedIndex = 0;
                 string vim = ModeSelectCombo.SelectedItem.ToString();
-                if (CheckECUMaskCRCSr(false) == -1) {
+                if (IdentifyECU(false) == -1) {
                     MessageBox.Show("Connection failed");
                     wr_success = false;
                     return;

@@ -12,7 +12,7 @@ namespace VFD_Setup
 {
     public partial class Form1 : Form
     {
-        private void LoadDeviceSettings(object e, EventArgs o)
+        private void LoadDeviceSettings(object sender, EventArgs e)
         {
             #region Variable Definitions
             TextBox[] t = { InfoBoxOne, InfoBoxTwo, InfoBoxThree, InfoBoxFour, InfoBoxFive, CodeBox, InfoBoxSeven, InfoBoxEight, InfoBoxNine, InfoBoxTen, HexTextOne, HexTextTwo };

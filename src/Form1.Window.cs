@@ -11,8 +11,8 @@ using PortEnumeration;
 
 namespace VFD_Setup {
     public partial class Form1 : Form {
-        private void OnFilesDropped(object e, DragEventArgs o) {
-            var files = (string[])o.Data.GetData(DataFormats.FileDrop);
+        private void OnFilesDropped(object sender, DragEventArgs e) {
+            var files = (string[])e.Data.GetData(DataFormats.FileDrop);
             for (var i = 0; i < files.Length; i++) {
                 var path = files[i];
                 if (path.EndsWith(StringTable.Get(232)) || path.EndsWith(StringTable.Get(244))) {
@@ -131,12 +131,12 @@ namespace VFD_Setup {
                 catch { }
             }
         }
-        private void OnKeyShortcut(object e, KeyEventArgs o) {
-            if (o.Control) {
-                if (o.KeyCode == Keys.S) SaveSettingsClick(null, null);
-                else if (o.KeyCode == Keys.L) LoadSettingsClick(loadButton, null);
-                else if (o.KeyCode == Keys.Q) Form1Close(null, null);
-                else if (o.KeyCode == Keys.W) Form1Close(null, null);
+        private void OnKeyShortcut(object sender, KeyEventArgs e) {
+            if (e.Control) {
+                if (e.KeyCode == Keys.S) SaveSettingsClick(null, null);
+                else if (e.KeyCode == Keys.L) LoadSettingsClick(loadButton, null);
+                else if (e.KeyCode == Keys.Q) Form1Close(null, null);
+                else if (e.KeyCode == Keys.W) Form1Close(null, null);
             }
         }
         public void RDmodeset() {
@@ -180,17 +180,17 @@ namespace VFD_Setup {
             toolsMenuItem.Enabled = tmi.Enabled = state;
             Application.DoEvents();
         }
-        private void SelectPort(string e = "") {
-            int o = 0;
-            if (e == "") {
+        private void SelectPort(string portId = "") {
+            int index = 0;
+            if (portId == "") {
                 for (var i = 0; i < portIds.Length; i++) if (portIds[i] != StringTable.Get(392)) { 
-                    o = i; 
+                    index = i; 
                     break; 
                 }
             }
             else
-                for (var i = 0; i < portIds.Length; i++) if (portIds[i] == e) { o = i; break; }
-            if (o == 0) {
+                for (var i = 0; i < portIds.Length; i++) if (portIds[i] == portId) { index = i; break; }
+            if (index == 0) {
                 var connection = new SerialConnection();
                 for (var i = 0; i < portNames.Length; i++) {
                     try {
@@ -199,7 +199,7 @@ namespace VFD_Setup {
                             if (entry[entry.Length - 1] == '\a') continue;
                             connection.ConnectPort(portNames[i], 9600);
                             if (connection.IsDsrHolding()) {
-                                o = i;
+                                index = i;
                                 break;
                             }
                         }
@@ -210,9 +210,9 @@ namespace VFD_Setup {
                     }
                 }
             }
-            ProfileCombo.SelectedIndex = o;
+            ProfileCombo.SelectedIndex = index;
         }
-        private void RefreshPortList(object e, EventArgs o) {
+        private void RefreshPortList(object sender, EventArgs e) {
             var joined = string.Join("", System.IO.Ports.SerialPort.GetPortNames());
             if (lastPortNames != joined) {
                 lastPortNames = joined;
@@ -235,7 +235,7 @@ namespace VFD_Setup {
                 if (entries.Length != 0) SelectPort();
             }
         }
-        private void OnPortSelectionChanged(object e, EventArgs o) {
+        private void OnPortSelectionChanged(object sender, EventArgs e) {
             if (ProfileCombo.SelectedIndex > -1) {
                 var selected = ProfileCombo.SelectedItem.ToString();
                 SkipFirstRow = selected[selected.Length - 1] == '\a';
@@ -243,7 +243,7 @@ namespace VFD_Setup {
                 ShowPortDetails(selected);
             }
         }
-        private void OnSlideTick(object e, EventArgs o) {
+        private void OnSlideTick(object sender, EventArgs e) {
             if (OptionsGroup.Visible && !isPanelOpen) {
                 OptionsGroup.Location = new Point(OptionsGroup.Location.X - 75, OptionsGroup.Location.Y);
                 rightGroupBox.Location = new Point(rightGroupBox.Location.X - 75, OptionsGroup.Location.Y);

@@ -290,7 +290,7 @@ namespace VFD_Setup
                     if (CodePage == 0) CodePage = TextCodec.ByteHelpers.ParseCodePageLong(BankCombo.Text);
                     if (CodePage == 0) CodePage = 437;
                     if (ModeSelectCombo.SelectedItem.ToString() == "SR20/VR38" && getECU() > 0) CodePage = 437;
-                    System.Text.Encoding Enc = System.Text.Encoding.GetEncoding(CodePage);
+                    System.Text.Encoding.GetEncoding(CodePage);
                 }
                 catch { CodePage = 437; }
                 customTextBox.Text = CodePage.ToString();

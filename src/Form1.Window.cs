@@ -140,17 +140,9 @@ namespace VFD_Setup {
             }
         }
         public void RDmodeset() {
-            var state = isAdvancedMode;
-            var cb1 = autoRepeatCheckBox;
-            var cb2 = verboseCheckBox;
-            var tb = customTextBox;
-            var btn = applyButton;
-            advancedButton.Visible = btn.Visible = tb.Visible = cb2.Visible = cb1.Visible = state;
-            var portLabelRef = portLabel;
-            var cbo = ModeSelectCombo;
-            var formatLabelRef = formatLabel;
-            mainMenu.Visible = formatLabelRef.Visible = cbo.Visible = portLabelRef.Visible = state;
-            KeyPreview = state;
+            advancedButton.Visible = applyButton.Visible = customTextBox.Visible = verboseCheckBox.Visible = autoRepeatCheckBox.Visible = isAdvancedMode;
+            mainMenu.Visible = formatLabel.Visible = ModeSelectCombo.Visible = portLabel.Visible = isAdvancedMode;
+            KeyPreview = isAdvancedMode;
             advancedPanel.Visible = isAdvancedMode;
             if (isAdvancedMode) {
                 KeyDown += new KeyEventHandler(OnKeyShortcut);
@@ -176,8 +168,7 @@ namespace VFD_Setup {
             scanButton.Enabled = resetButton.Enabled = connectButton.Enabled = advancedButton.Enabled = applyButton.Enabled = helpButton.Enabled = writeButton.Enabled = pickFileButton.Enabled = state;
             Application.DoEvents();
             sidePanel.Enabled = state;
-            var tmi = fileMenuItem;
-            toolsMenuItem.Enabled = tmi.Enabled = state;
+            toolsMenuItem.Enabled = fileMenuItem.Enabled = state;
             Application.DoEvents();
         }
         private void SelectPort(string portId = "") {

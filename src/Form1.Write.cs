@@ -57,8 +57,7 @@ namespace VFD_Setup {
                         }
                         byte[] cmdwrt_imax_adj = CommandBytes.CutCmd8;
                         cmdwrt_imax_adj[4] = (byte)(TimeoutCombo.SelectedIndex == 0 ? 0 : 1);
-                        int min = 0;
-                        min = ByteHelpers.ParseNumber(TimeoutCombo.SelectedItem.ToString()) * 60;
+                        int min = ByteHelpers.ParseNumber(TimeoutCombo.SelectedItem.ToString()) * 60;
 
                         if (min > 0) {
                             cmdwrt_imax_adj[5] = (byte)(min % 256);
@@ -188,10 +187,7 @@ namespace VFD_Setup {
                         TextBox[] tbx_dual = new TextBox[] { ChannelValueOne, ChannelValueTwo, ChannelValueThree, ChannelValueFour };
                         for (int i = 0; i < 4; i++) {
                             cmdwrt_dual[4] = (byte)(i + 1);
-                            string x = "";
-                            string y;
-                            y = tbx_dual[i].Text.ToString();
-                            x += BitConverter.ToString(Encoding.GetEncoding(CodePage).GetBytes(y)).Replace("-", "");
+                            string x = BitConverter.ToString(Encoding.GetEncoding(CodePage).GetBytes(tbx_dual[i].Text)).Replace("-", "");
                             cmdwrt_nu[0] = (byte)(chkbx_dual[i].Checked ? 1 : 0);
                             vfd.SendData(ByteHelpers.ToBytes("A1A1"), false);
                             if (!vfd.SendAndExpectAcks(cmdwrt_dual, 170, 1)) throw new Exception();

@@ -11,7 +11,7 @@ static class SetupProgram {
         if (args.Length == 0) {
             Application.Run(new VFD_Setup.Form1(""));
         } else {
-            Application.Run(new VFD_Setup.Form1(args[0].ToString()));
+            Application.Run(new VFD_Setup.Form1(args[0]));
         }
     }
 }

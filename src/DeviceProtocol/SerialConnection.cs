@@ -249,7 +249,7 @@ namespace DeviceProtocol
 		{
 			byte[] buffer = new byte[count];
 			byte[] result;
-			byte[] empty = result = new byte[1];
+			byte[] empty = new byte[1];
 			try
 			{
 				if (this.BytesAvailable() < count && !this.WaitForBytes(count, timeout))
@@ -273,7 +273,7 @@ namespace DeviceProtocol
 		{
 			if (this.PortName == StringTable.Get(33772))
 			{
-				DateTime deadline = DateTime.Now.AddMilliseconds((double)timeout);
+				DateTime deadline = DateTime.Now.AddMilliseconds(timeout);
 				do
 				{
 					if (DateTime.Now > deadline)
@@ -289,7 +289,7 @@ namespace DeviceProtocol
 			bool result;
 			try
 			{
-				DateTime deadline = DateTime.Now.AddMilliseconds((double)timeout);
+				DateTime deadline = DateTime.Now.AddMilliseconds(timeout);
 				do
 				{
 					if (DateTime.Now > deadline)

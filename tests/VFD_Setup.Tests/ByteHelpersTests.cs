@@ -4,7 +4,7 @@ using Xunit;
 
 namespace VFD_Setup.Tests
 {
-    // The parsing and hex rules the jobs rest on.
+    // The parsing and hex rules that reading and writing rest on.
     public class ByteHelpersTests
     {
         [Fact]

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace VFD_Setup.Tests
 {
-    // Jobs 2 and 3: find the device's port, read its settings.
+    // Find the device's port, read its settings.
     public class ReadTests
     {
         [Fact]

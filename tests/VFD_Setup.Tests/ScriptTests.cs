@@ -6,7 +6,7 @@ using Xunit;
 
 namespace VFD_Setup.Tests
 {
-    // Jobs 7 and 8: drop files on the window, run a script.
+    // Drop files on the window, run a script.
     public class ScriptTests
     {
         private static void Drop(Window window, string path)

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace VFD_Setup.Tests
 {
-    // Jobs 5 and 6: save the settings to a .cfg file and load them back.
+    // Save the settings to a .cfg file and load them back.
     public class SettingsFileTests
     {
         [Theory]

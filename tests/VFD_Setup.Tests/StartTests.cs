@@ -4,7 +4,7 @@ using Xunit;
 
 namespace VFD_Setup.Tests
 {
-    // Jobs 1, 12, 13 and 14: start (and RD mode), the options panel, the code page, close.
+    // Start (and RD mode), the options panel, the code page, close.
     public class StartTests
     {
         private static void Press(Window window, Keys keys)

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace VFD_Setup.Tests
 {
-    // Job 4: write the window's settings to the device.
+    // Write the window's settings to the device.
     public class WriteTests
     {
         [Theory]

@@ -4,8 +4,8 @@ using Xunit;
 
 namespace VFD_Setup.Tests
 {
-    // Jobs 9, 10 and 11: import a file, compare the device with the window, factory reset.
-    public class DeviceJobTests
+    // Import a file, compare the device with the window, factory reset.
+    public class ImportCompareResetTests
     {
         [Fact]
         public void ChosenFileIsImportedIntoTheDevice()

@@ -102,18 +102,18 @@ namespace VFD_Setup
             }
         }
 
-        private bool ParseSettings(string str, string c_setECUselected = "")
+        private bool ParseSettings(string str, string listSection = "")
         {
             try
             {
                 string[] mi = { ":" }; string[] o = { "|" };
-                if (c_setECUselected == "")
+                if (listSection == "")
                 {
                     string[] temp = str.Split(new[] { "OBD2:" }, StringSplitOptions.RemoveEmptyEntries);
                     if (temp.Length > 1)
                     {
                         str = temp[0];
-                        c_setECUselected = temp[1];
+                        listSection = temp[1];
                     }
                     if (temp.Length > 2)
                     {
@@ -173,16 +173,16 @@ namespace VFD_Setup
                     }
                     else OptionsGroup.Visible = false;
                 }
-                if (c_setECUselected != "")
+                if (listSection != "")
                 {
-                    string[] STempA = c_setECUselected.Split(mi, StringSplitOptions.RemoveEmptyEntries);
+                    string[] lists = listSection.Split(mi, StringSplitOptions.RemoveEmptyEntries);
                     ModelCombo.Items.Clear(); RegionCombo.Items.Clear(); BankCombo.Items.Clear(); ChannelCombo.Items.Clear(); SlotCombo.Items.Clear(); TimeoutCombo.Items.Clear();
-                    CaseOneItems = null; CaseOneItems = STempA[0].Split(o, StringSplitOptions.RemoveEmptyEntries);
-                    CaseTwoItems = null; CaseTwoItems = STempA[1].Split(o, StringSplitOptions.RemoveEmptyEntries);
-                    setMarket(null); setMarket(STempA[2].Split(o, StringSplitOptions.RemoveEmptyEntries));
-                    setModel(null); setModel(STempA[3].Split(o, StringSplitOptions.RemoveEmptyEntries));
-                    ECUProduction_List = null; ECUProduction_List = STempA[4].Split(o, StringSplitOptions.RemoveEmptyEntries);
-                    ECUFormat_List = null; ECUFormat_List = STempA[5].Split(o, StringSplitOptions.RemoveEmptyEntries);
+                    CaseOneItems = null; CaseOneItems = lists[0].Split(o, StringSplitOptions.RemoveEmptyEntries);
+                    CaseTwoItems = null; CaseTwoItems = lists[1].Split(o, StringSplitOptions.RemoveEmptyEntries);
+                    setMarket(null); setMarket(lists[2].Split(o, StringSplitOptions.RemoveEmptyEntries));
+                    setModel(null); setModel(lists[3].Split(o, StringSplitOptions.RemoveEmptyEntries));
+                    ECUProduction_List = null; ECUProduction_List = lists[4].Split(o, StringSplitOptions.RemoveEmptyEntries);
+                    ECUFormat_List = null; ECUFormat_List = lists[5].Split(o, StringSplitOptions.RemoveEmptyEntries);
                     // populate
                     ModelCombo.Items.AddRange(CaseOneItems);
                     RegionCombo.Items.AddRange(CaseTwoItems);
@@ -216,10 +216,10 @@ namespace VFD_Setup
             return true;
         }
 
-        private void ApplyGeneralOptions(bool add1, bool remove1, string add2, string remove2)
+        private void ApplyGeneralOptions(bool bitOne, bool bitTwo, string lineOne, string lineTwo)
         {
-            BitOneCheck.Checked = add1;
-            BitTwoCheck.Checked = remove1;
+            BitOneCheck.Checked = bitOne;
+            BitTwoCheck.Checked = bitTwo;
 
             PartNumEditedLbl.Text = "";
             HardwareNumEditedLbl.Text = "";
@@ -229,8 +229,8 @@ namespace VFD_Setup
             FirstDigitBoxes[0].Text = "".PadRight(160, '0');
             SecondDigitBoxes[0].Text = "".PadRight(160, '0');
 
-            PartNumEditedLbl.Text = add2; 
-            HardwareNumEditedLbl.Text = remove2;
+            PartNumEditedLbl.Text = lineOne; 
+            HardwareNumEditedLbl.Text = lineTwo;
             PartNumMask_Leave(null, null);
             HardwareMask_Leave(null, null);
         }

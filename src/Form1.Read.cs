@@ -112,7 +112,7 @@ namespace VFD_Setup
                     RefreshDisplayInfo(null, null);
                     RefreshChannelNames(null, null);
                     CheckBox[] r = { FlagBoxOne, FlagBoxTwo, FlagBoxThree, FlagBoxFour, FlagBoxFive, FlagBoxSix, FlagBoxSeven, FlagBoxEight };
-                    if (EnableBtn())
+                    if (HasOptionFlags())
                     {
                         Dev.SendData(TextCodec.ByteHelpers.ToBytes(Strings.StringTable.Get(520)), false);
                         byte[] data = Dev.ReadAvailable(0, 999);

@@ -36,7 +36,7 @@ namespace VFD_Setup
                     + TextCodec.ByteHelpers.JoinValues("|", ValueTableThree) + ":"
                     + TextCodec.ByteHelpers.JoinValues("|", ValueTableFour) + ":"
                     + TextCodec.ByteHelpers.JoinValues("|", ValueTableFive));
-                if (EnableBtn())
+                if (HasOptionFlags())
                 {
                     sw.Write("OBD2: OBD2 Buttons:" + (EnableCheckTwo.Checked == true ? "1," : "0,")
                         + txtDesignSpeed.Text + ":" + (EnableCheckThree.Checked == true ? "1," : "0,")
@@ -155,7 +155,7 @@ namespace VFD_Setup
                                         checkbox[r].Enabled = bEnableCheckPXN[r] == 1 ? true : false;
                                         checkbox[r].Checked = bEnableCustomPXN[r] == 1 ? true : false;
                                     }
-                                    if (EnableBtn() && total_enable > 0) OptionsGroup.Visible = true; else OptionsGroup.Visible = false;
+                                    if (HasOptionFlags() && total_enable > 0) OptionsGroup.Visible = true; else OptionsGroup.Visible = false;
                                     break;
                                 case " TCU Buttons":
                                     string[] bTCU = tempstring[1].Split(',');

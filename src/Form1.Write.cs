@@ -26,7 +26,7 @@ namespace VFD_Setup {
             try {
                 AllEnabled(false);
                 Application.DoEvents();
-                if (!EnableBtn() && MainTabs.SelectedIndex > 1) MainTabs.SelectedIndex = 0;
+                if (!HasOptionFlags() && MainTabs.SelectedIndex > 1) MainTabs.SelectedIndex = 0;
                 string vim = ModeSelectCombo.SelectedItem.ToString();
                 if (IdentifyECU(false) == -1) {
                     MessageBox.Show("Connection failed");
@@ -102,7 +102,7 @@ namespace VFD_Setup {
                             vfd.SendData(ByteHelpers.ToBytes(Strings.StringTable.Get(854) + BitConverter.ToString(cmdwrt1b)), false);
                             vfd.ReadAvailable(0, 999);
                         }
-                        if ((EnableBtn() || ForceWrite) && (EnableCheckTwo.Checked || EnableCheckThree.Checked || EnableCheckFour.Checked || EnableCheckFive.Checked || ExtraOptionCheck.Checked)) {
+                        if ((HasOptionFlags() || ForceWrite) && (EnableCheckTwo.Checked || EnableCheckThree.Checked || EnableCheckFour.Checked || EnableCheckFive.Checked || ExtraOptionCheck.Checked)) {
                             vfd.Disconnect();
                             WriteOBD2Buttons(null, null);
                             vfd.Reconnect();
@@ -235,7 +235,7 @@ namespace VFD_Setup {
             string[] separators = new string[] { "1A", separator };
             string txt = ByteHelpers.BytesToText(ret, false, 1);
 
-            if (!EnableBtn()) {
+            if (!HasOptionFlags()) {
                 txt = txt.Replace("1A1A0D0A", "").Replace("0D0A1A1A", "");
                 txt = txt.Replace("1A0D0A", ""); //以防有漏網之魚
             }

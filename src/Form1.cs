@@ -42,7 +42,7 @@ namespace VFD_Setup
         }
 
         // The OBD2 buttons and option flags: a device that reports 8B or 88 and a code in its model name.
-        private bool EnableBtn()
+        private bool HasOptionFlags()
         {
             return (txtDesignSpeed.Text == "8B" || txtDesignSpeed.Text == "88")
                 && (ByteHelpers.GetFirstCode(GetECUEditedText.Text) != "" || ByteHelpers.GetSecondCode(GetECUEditedText.Text) != "");

@@ -271,21 +271,6 @@ namespace DeviceProtocol
 
 		public bool WaitForBytes(int count, int timeout)
 		{
-			if (this.PortName == StringTable.Get(33772))
-			{
-				DateTime deadline = DateTime.Now.AddMilliseconds(timeout);
-				do
-				{
-					if (DateTime.Now > deadline)
-					{
-						return false;
-					}
-					System.Threading.Thread.Sleep(2);
-					Application.DoEvents();
-				}
-				while (this.BytesAvailable() < count);
-				return true;
-			}
 			bool result;
 			try
 			{
@@ -299,7 +284,7 @@ namespace DeviceProtocol
 					System.Threading.Thread.Sleep(2);
 					Application.DoEvents();
 				}
-				while (this.Port.BytesToRead < count);
+				while (this.BytesAvailable() < count);
 				result = true;
 			}
 			catch
